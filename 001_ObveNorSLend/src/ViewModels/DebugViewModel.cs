@@ -1,0 +1,171 @@
+using System.ComponentModel.Composition;
+using System.Windows;
+using System.Windows.Automation.Peers;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+using ObveNor.Silverlight.Controls;
+using ObveNor.Silverlight.Helpers;
+using ObveNor.Silverlight.Helpers.MEF;
+using ObveNor.Silverlight.Helpers.UX;
+using ObveNor.SLend.Views;
+using System.Collections.ObjectModel;
+
+// ReSharper disable LocalizableElement
+
+namespace ObveNor.SLend.ViewModels
+{
+    /// <summary>
+    /// Exported as object under a string contract and Shared, so the view and DoToggleButtonClick
+    /// both get this same instance from the container.
+    /// </summary>
+    [Export("DynamicDebug", typeof(object))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public class DebugViewModel : ViewModelBase
+    {
+        private MainPageViewModel _mpvm;
+        [Import("LorveRen.SLend.ViewModels.MainPageViewModel", typeof(MainPageViewModel))]
+        public MainPageViewModel MainVM
+        {
+            get { return _mpvm; }
+            set
+            {
+                _mpvm = value;
+                OnPropertyChanging("MainViewModel");
+            }
+        }
+
+        private Debug _view;
+        internal Debug View
+        {
+            get { return _view; }
+            set
+            {
+                _view = value;
+            }
+        }
+        private string _timerDebug;
+
+        public string TimerDebug
+        {
+            get { return _timerDebug; }
+            set
+            {
+                _timerDebug = value;
+                OnPropertyChanging("TimerDebug");
+            }
+        }
+
+        /// <summary>
+        /// Hands out the Logger's own collection, so entries added there show up in bound lists
+        /// without copying.
+        /// </summary>
+        public ObservableCollection<string> DebugLog { get { return Logger.Entries; } }
+
+        private ICommand _tabItemTestCommand;
+        private void DoTabTest()
+        {
+        }
+
+        public ICommand TabItemTestCommand
+        {
+            get { return _tabItemTestCommand ?? (_tabItemTestCommand = new CommandBinding(DoTabTest)); }
+        }
+
+        internal bool ThemeToggle = false;
+
+        private ICommand _switchThemeCommand;
+
+        /// <summary>
+        /// Alternates on each call. ThemeToggle holds the state and starts false, so the first call
+        /// goes to ExpressionLight.
+        /// </summary>
+        private void DoThemeSwitch()
+        {
+            var mvm = MainVM;
+
+            // Demo for loading themes
+            if (ThemeToggle)
+            {
+                mvm.ChangeTheme("ExpressionDark");
+                ThemeToggle = false;
+
+            }
+            else
+            {
+                mvm.ChangeTheme("ExpressionLight");
+                ThemeToggle = true;
+            }
+
+        }
+
+        public ICommand SwitchThemeCommand { get { return _switchThemeCommand ?? (_switchThemeCommand = new CommandBinding(DoThemeSwitch)); } }
+
+        private ICommand _switchOrientationTest;
+
+        public ICommand SwitchOrientationTest
+        {
+            get { return _switchOrientationTest ?? (_switchOrientationTest = new CommandBinding(DoswitchOrientationTest)); }
+        }
+
+        /// <summary>
+        /// Static because it works on the whole visual tree, not on this instance. It returns
+        /// before the root visual exists.
+        /// </summary>
+        private static void DoswitchOrientationTest()
+        {
+            var root = Application.Current.RootVisual;
+            if (root == null) return;
+
+            var lsp = root.FindAllElementsByType<GARBEBEXStackPanel>().ToEnumerable();
+
+            // Each panel is flipped on its own, so panels that start in different orientations
+            // stay different after the swap.
+            foreach (var panel in lsp)
+            {
+                panel.Orientation = panel.Orientation == GARBEBEXStackPanelOrientation.Horizontal
+                                        ? GARBEBEXStackPanelOrientation.Vertical
+                                        : GARBEBEXStackPanelOrientation.Horizontal;
+            }
+        }
+        private bool _toggleDropZones = false;
+        /// <summary>
+        /// The setter keeps the button caption in step: true shows "Hide Drop Targets", false shows
+        /// "Show Drop Targets".
+        /// </summary>
+        public bool ToggleDropZones
+        {
+            get { return _toggleDropZones; }
+            set { _toggleDropZones = value;
+                ToggleButtonText = value ? "Hide Drop Targets" : "Show Drop Targets";
+                OnPropertyChanging("ToggleDropZones");
+            }
+        }
+
+        private string _toggleButtonText = "Show Drop Targets";
+        public string ToggleButtonText { get { return _toggleButtonText;  } set {  _toggleButtonText = value; OnPropertyChanging("ToggleButtonText");} }
+
+        private ICommand _toggleButtonClick;
+        public ICommand ToggleButtonClick { get { return _toggleButtonClick ?? ( _toggleButtonClick = new CommandBinding(DoToggleButtonClick)); } }
+        /// <summary>
+        /// The handler is static, so it gets the shared view model from the container instead of
+        /// using this.
+        /// </summary>
+        private static void DoToggleButtonClick()
+        {
+            var vm = ContainerContext.Current.Container.GetExport<object>("DynamicDebug").Value as DebugViewModel;
+            var fsSample = ContainerContext.Current.Container.GetExport<MainPage>("MainPageView").Value;
+
+            var panel = fsSample.FindElement<GARBEBEXLayoutPanel>();
+            // Returns before toggling, so the flag and caption only change when there is a panel
+            // to update.
+            if (panel == null) return;
+
+            vm.ToggleDropZones = !vm.ToggleDropZones;
+
+            panel.SetDropTargetVisibility(vm.ToggleDropZones ? Visibility.Visible : Visibility.Collapsed);
+
+        }
+    }
+}
