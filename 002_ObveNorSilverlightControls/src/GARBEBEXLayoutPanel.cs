@@ -4,8 +4,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Markup;
 using ObveNor.Silverlight.Controls.Windows;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using ObveNor.Silverlight.Controls.Windows;
 using System.Windows.Markup;
 using System.Windows.Media;

@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Media;
 using ObveNor.Silverlight.Controls.DragDrop;
@@ -157,7 +156,7 @@ namespace ObveNor.Silverlight.Controls
             else
                 RebuildGridVertical();
 
-            LayoutContext.DebugTree();
+            LayoutContext.DebugTree("RebuildGridLayout", true);
         }
 
         private void RebuildGridHorizontal()

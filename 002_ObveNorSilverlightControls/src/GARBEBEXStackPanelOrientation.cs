@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using ObveNor.Silverlight.Controls.Draggable;
 using ObveNor.Silverlight.Controls.Commanding;
 using System.Windows.Markup;

@@ -1,11 +1,9 @@
 using System.ComponentModel.Composition;
 using System.Windows;
-using System.Windows.Automation.Peers;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using ObveNor.Silverlight.Controls;
+using ObveNor.Silverlight.Controls.Commanding;
 using ObveNor.Silverlight.Helpers;
 using ObveNor.Silverlight.Helpers.MEF;
 using ObveNor.Silverlight.Helpers.UX;

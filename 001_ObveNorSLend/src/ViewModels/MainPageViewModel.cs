@@ -37,7 +37,7 @@ namespace ObveNor.SLend.ViewModels
             // Returns quietly when the page has no GARBEBEXLayoutPanel.
             var mainContent = View.FindElement<GARBEBEXLayoutPanel>();
             if (mainContent == null) return;
-            mainContent.LiquidThemeUri = new Uri("/System.Windows.Controls.Theming.ExpressionDark;component/Theme.xaml",
+            mainContent.LiquidThemeUri = new Uri("/System.Windows.Controls.Theming." + themeName + ";component/Theme.xaml",
                                                UriKind.Relative);
         }
 

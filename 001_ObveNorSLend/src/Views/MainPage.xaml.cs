@@ -40,7 +40,7 @@ namespace ObveNor.SLend.Views
             var win = b.FindParentByType<WindowBase>();
 
             if (win == null) return;
-            win.RemoveChild(win);
+            win.Remove();
         }
     }
 }

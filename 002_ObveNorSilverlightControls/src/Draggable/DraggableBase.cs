@@ -139,7 +139,7 @@ namespace ObveNor.Silverlight.Controls.Draggable
                 _rxMouseMove.Dispose();
 
             // Mouse moves are ignored unless a drag delegate is active.
-            _rxMouseMove = Observable.FromEvent<MouseEventArgs>(RootPanel, "MouseMove")
+            _rxMouseMove = Observable.FromEventPattern<MouseEventArgs>(RootPanel, "MouseMove")
                 .Where(mouseMove => CurrentTransformDelegate != null)
                 .Subscribe(RootPanelMouseMove);
             // A panel with no background does not get mouse events over empty space, so a
@@ -151,8 +151,8 @@ namespace ObveNor.Silverlight.Controls.Draggable
         /// <summary>
         /// Roots the panel mouse move.
         /// </summary>
-        /// <param name="args">The <see cref="IEvent{MouseEventArgs}"/> instance containing the event data.</param>
-        private void RootPanelMouseMove(IEvent<MouseEventArgs> args)
+        /// <param name="args">The <see cref="System.Reactive.EventPattern{MouseEventArgs}"/> instance containing the event data.</param>
+        private void RootPanelMouseMove(System.Reactive.EventPattern<MouseEventArgs> args)
         {
             // The handle may have been unregistered during the drag.
             if (!ClickTargetLookup.ContainsKey(CapturedElement))
