@@ -177,6 +177,7 @@ namespace Host
             var source = HitElement(target);
             if (Refused(source)) return false;
             if (!_pointerMoved) _pointer = target.RootPosition;
+            MovePointer(PathTo(target));
             if (kind == MouseEventKind.LeftButtonDown) _pressed = source;
             Bubble(source, kind, new MouseButtonEventArgs());
             if (kind == MouseEventKind.LeftButtonUp) _pointerMoved = false;
@@ -198,26 +199,23 @@ namespace Host
         /// those it comes into get MouseEnter (outermost first), each element alone.</summary>
         private void Enter(UIElement target)
         {
-            if (Refused(HitElement(target))) return;
+            if (!Refused(HitElement(target))) MovePointer(PathTo(target));
+        }
+
+        /// <summary>The elements the pointer is in when it is on the target.</summary>
+        private static List<UIElement> PathTo(UIElement target)
+        {
             var path = new List<UIElement>();
             for (var e = target; e != null; e = e.VisualParent) path.Insert(0, e);
             for (var e = target; e is Control && e.VisualChildren.Any();) path.Add(e = e.VisualChildren.First());
-            MovePointer(path);
+            return path;
         }
 
         /// <summary>The pointer leaves the target for its parent.</summary>
         private void Leave(UIElement target)
         {
-            var path = new List<UIElement>();
-            for (var e = target.VisualParent; e != null; e = e.VisualParent) path.Insert(0, e);
-            if (!_pointerPath.Contains(target))
-            {
-                var left = new List<UIElement> { target };
-                for (var e = target; e is Control && e.VisualChildren.Any();) left.Add(e = e.VisualChildren.First());
-                _pointerPath = left.Concat(_pointerPath.Where(e => !path.Contains(e) && !left.Contains(e))).ToList();
-                _pointerPath = path.Concat(_pointerPath).ToList();
-            }
-            MovePointer(path);
+            if (!_pointerPath.Contains(target)) _pointerPath = PathTo(target);
+            MovePointer(_pointerPath.TakeWhile(e => e != target).ToList());
         }
 
         private void MovePointer(List<UIElement> path)
@@ -256,7 +254,7 @@ namespace Host
             if (offset.X != 0 || offset.Y != 0) text += " at " + Number(offset.X) + "," + Number(offset.Y);
             if (framework != null && (!double.IsNaN(framework.Width) || !double.IsNaN(framework.Height)))
                 text += " " + Number(framework.Width) + "×" + Number(framework.Height);
-            if (Canvas.GetZIndex(element) != 0) text += " z=" + Canvas.GetZIndex(element);
+            if (element.HasLocalValue(Canvas.ZIndexProperty)) text += " z=" + Canvas.GetZIndex(element);
             if (element.Visibility == Visibility.Collapsed) text += " collapsed";
             if (!element.IsHitTestVisible) text += " no-hit";
             return text;

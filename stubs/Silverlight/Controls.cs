@@ -163,6 +163,7 @@ namespace System.Windows.Controls
 
         protected override void InsertItem(int index, UIElement item)
         {
+            if (item.VisualParent != null) throw new InvalidOperationException("Element is already the child of another element.");
             _owner.AttachChild(item);
             base.InsertItem(index, item);
         }
