@@ -126,6 +126,12 @@ namespace Host
             }
         }
 
+        /// <summary>The element's N in the last printed tree, or -1.</summary>
+        public int IndexInLastTree(UIElement element)
+        {
+            return _lastTree.IndexOf(element);
+        }
+
         /// <summary>The element for T: @N of the last printed tree, an x:Name, or a shown text, first in tree
         /// order.</summary>
         public UIElement Find(string target)

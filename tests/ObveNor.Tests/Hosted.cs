@@ -48,17 +48,18 @@ namespace ObveNor.Tests
             return Tree = Run("tree");
         }
 
+        /// <summary>"@N" for the element in a freshly printed tree, to name it in a command.</summary>
+        public string At(UIElement element)
+        {
+            Print();
+            var index = _session.IndexInLastTree(element);
+            Assert.True(index >= 0, "the element is not in the tree");
+            return "@" + index;
+        }
+
         public T Find<T>(string target) where T : class
         {
             return _session.Find(target) as T;
-        }
-
-        /// <summary>The line of the printed tree that shows the element.</summary>
-        public string LineOf(string target)
-        {
-            var tree = Print();
-            var element = _session.Find(target);
-            return tree.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => element != null && _session.Find(l.Split(' ')[0]) == element);
         }
     }
 }
