@@ -182,7 +182,6 @@ namespace System.Windows
         {
             var text = value as string;
             if (text != null && text.StartsWith("{") && !text.StartsWith("{}")) value = ParseMarkup(text, context);
-            else if (text != null && instance is Setter) value = ConvertText(text, ((Setter)(object)instance).Property.PropertyType, context);
             var binding = value as Binding;
             if (binding != null)
             {

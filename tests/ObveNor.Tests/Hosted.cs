@@ -16,6 +16,12 @@ namespace ObveNor.Tests
     {
         private readonly HostSession _session;
 
+        /// <summary>The host's waits block a pool thread, and the test runner holds others: timers need more.</summary>
+        static Hosted()
+        {
+            System.Threading.ThreadPool.SetMinThreads(16, 16);
+        }
+
         private Hosted(string app)
         {
             GARBEBEXLayoutPanel.PersistentControlRegistry.Clear();
@@ -55,6 +61,12 @@ namespace ObveNor.Tests
             var index = _session.IndexInLastTree(element);
             Assert.True(index >= 0, "the element is not in the tree");
             return "@" + index;
+        }
+
+        /// <summary>Runs a pointer command ("click", "down", "up", "enter", "leave") on the element.</summary>
+        public string Do(string command, UIElement element)
+        {
+            return Run(command + " " + At(element));
         }
 
         public T Find<T>(string target) where T : class
