@@ -17,13 +17,10 @@ namespace System.Windows
     public class Application
     {
         private UIElement _rootVisual;
-        private readonly ResourceDictionary _resources = new ResourceDictionary();
 
         public Application() { Current = this; }
 
         public static Application Current { get; private set; }
-
-        public ResourceDictionary Resources { get { return _resources; } }
 
         public UIElement RootVisual
         {
@@ -181,11 +178,6 @@ namespace System.Windows.Threading
         {
             _queue.Enqueue(a);
             _signal.Set();
-        }
-
-        public void BeginInvoke(Delegate d, params object[] args)
-        {
-            BeginInvoke(() => d.DynamicInvoke(args));
         }
 
         /// <summary>Runs queued work until none is left.</summary>

@@ -1,6 +1,6 @@
-// Stand-in for Silverlight: one-way data binding. The source is Source, the templated parent
-// (RelativeSource TemplatedParent, TemplateBinding) or the inherited DataContext; each step of the path is
-// watched through INotifyPropertyChanged or dependency property changes.
+// Stand-in for Silverlight: one-way data binding. The source is the templated parent (TemplateBinding) or
+// the inherited DataContext; each step of the path is watched through INotifyPropertyChanged or dependency
+// property changes.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -15,15 +15,6 @@ namespace System.Windows.Data
         object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
     }
 
-    public enum RelativeSourceMode { TemplatedParent = 1, Self = 2 }
-
-    public sealed class RelativeSource
-    {
-        public RelativeSource() { }
-        public RelativeSource(RelativeSourceMode mode) { Mode = mode; }
-        public RelativeSourceMode Mode { get; set; }
-    }
-
     public sealed class PropertyPath
     {
         public PropertyPath(string path) { Path = path ?? string.Empty; }
@@ -32,14 +23,11 @@ namespace System.Windows.Data
 
     public class Binding
     {
-        public Binding() { }
         public Binding(string path) { Path = new PropertyPath(path); }
 
         public PropertyPath Path { get; set; }
-        public object Source { get; set; }
-        public RelativeSource RelativeSource { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
+        /// <summary>From a TemplateBinding: the source is the templated parent.</summary>
+        internal bool FromTemplatedParent { get; set; }
     }
 
     public sealed class BindingExpression
@@ -56,7 +44,7 @@ namespace System.Windows.Data
             _binding = binding;
         }
 
-        private bool UsesDataContext { get { return _binding.Source == null && _binding.RelativeSource == null; } }
+        private bool UsesDataContext { get { return !_binding.FromTemplatedParent; } }
 
         internal static BindingExpression Attach(DependencyObject target, DependencyProperty property, Binding binding)
         {
@@ -80,9 +68,7 @@ namespace System.Windows.Data
             _unsubscribe.Clear();
 
             object source;
-            if (_binding.Source != null) source = _binding.Source;
-            else if (_binding.RelativeSource != null && _binding.RelativeSource.Mode == RelativeSourceMode.Self) source = _target;
-            else if (_binding.RelativeSource != null) source = ((FrameworkElement)_target).TemplatedParent;
+            if (_binding.FromTemplatedParent) source = ((FrameworkElement)_target).TemplatedParent;
             else source = _property == FrameworkElement.DataContextProperty
                 ? (((UIElement)_target).VisualParent != null ? ((UIElement)_target).VisualParent.GetValue(_property) : null)
                 : _target.GetValue(FrameworkElement.DataContextProperty);
@@ -96,10 +82,6 @@ namespace System.Windows.Data
                 Watch(value, step);
                 if (!TryRead(value, step, out value)) return;
             }
-            if (_binding.Converter != null)
-                value = _binding.Converter.Convert(value, _property.PropertyType, _binding.ConverterParameter, CultureInfo.CurrentCulture);
-            if (value is string && _property.PropertyType != typeof(string) && _property.PropertyType != typeof(object))
-                value = XamlParser.ConvertText((string)value, _property.PropertyType, null);
             if (value == null && _property.PropertyType.IsValueType) value = _property.DefaultValue;
             _target.SetValue(_property, value);
         }

@@ -40,12 +40,6 @@ namespace System.Windows.Controls
             get { return TemplateRoot != null ? new[] { TemplateRoot } : Enumerable.Empty<UIElement>(); }
         }
 
-        public bool ApplyTemplate()
-        {
-            EnsureTemplate();
-            return TemplateRoot != null;
-        }
-
         /// <summary>Applies the default style once, then the template if there is one and none is applied.</summary>
         internal virtual void EnsureTemplate()
         {
@@ -93,7 +87,6 @@ namespace System.Windows.Controls
             {
                 case MouseEventKind.LeftButtonDown: OnMouseLeftButtonDown((MouseButtonEventArgs)e); break;
                 case MouseEventKind.LeftButtonUp: OnMouseLeftButtonUp((MouseButtonEventArgs)e); break;
-                case MouseEventKind.Move: OnMouseMove(e); break;
                 case MouseEventKind.Enter: OnMouseEnter(e); break;
                 case MouseEventKind.Leave: OnMouseLeave(e); break;
             }
@@ -101,7 +94,6 @@ namespace System.Windows.Controls
 
         protected virtual void OnMouseLeftButtonDown(MouseButtonEventArgs e) { }
         protected virtual void OnMouseLeftButtonUp(MouseButtonEventArgs e) { }
-        protected virtual void OnMouseMove(MouseEventArgs e) { }
         protected virtual void OnMouseEnter(MouseEventArgs e) { }
         protected virtual void OnMouseLeave(MouseEventArgs e) { }
     }
@@ -202,13 +194,7 @@ namespace System.Windows.Controls
         internal override IEnumerable<UIElement> VisualChildren { get { return _children.ToList(); } }
     }
 
-    public class StackPanel : Panel
-    {
-        public static readonly DependencyProperty OrientationProperty =
-            DependencyProperty.Register("Orientation", typeof(Orientation), typeof(StackPanel), new PropertyMetadata(Orientation.Vertical));
-
-        public Orientation Orientation { get { return (Orientation)GetValue(OrientationProperty); } set { SetValue(OrientationProperty, value); } }
-    }
+    public class StackPanel : Panel { }
 
     public class Canvas : Panel
     {
@@ -291,7 +277,6 @@ namespace System.Windows.Controls
         public DefinitionCollection<ColumnDefinition> ColumnDefinitions { get; private set; }
 
         public static void SetRow(FrameworkElement element, int value) { element.SetValue(RowProperty, value); }
-        public static int GetRow(FrameworkElement element) { return (int)element.GetValue(RowProperty); }
         public static void SetColumn(FrameworkElement element, int value) { element.SetValue(ColumnProperty, value); }
         public static int GetColumn(FrameworkElement element) { return (int)element.GetValue(ColumnProperty); }
         public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue(RowSpanProperty, value); }

@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Data;
-using System.Windows.Threading;
 
 namespace System.Windows
 {
@@ -13,7 +12,6 @@ namespace System.Windows
     public class PropertyMetadata
     {
         public PropertyMetadata(object defaultValue) { DefaultValue = defaultValue; }
-        public PropertyMetadata(PropertyChangedCallback propertyChangedCallback) { PropertyChangedCallback = propertyChangedCallback; }
         public PropertyMetadata(object defaultValue, PropertyChangedCallback propertyChangedCallback)
         {
             DefaultValue = defaultValue;
@@ -40,8 +38,6 @@ namespace System.Windows
 
     public sealed class DependencyProperty
     {
-        public static readonly object UnsetValue = new object();
-
         private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
         {
             Name = name;
@@ -95,10 +91,6 @@ namespace System.Windows
         /// <summary>Raised after any property's effective value changed; bindings and templates listen.</summary>
         internal event Action<DependencyObject, DependencyProperty> EffectiveValueChanged;
 
-        public Dispatcher Dispatcher { get { return Deployment.Current.Dispatcher; } }
-
-        public bool CheckAccess() { return Dispatcher.CheckAccess(); }
-
         internal virtual DependencyObject InheritanceParent { get { return null; } }
 
         public object GetValue(DependencyProperty dp)
@@ -114,25 +106,12 @@ namespace System.Windows
             return dp.DefaultValue;
         }
 
-        public object ReadLocalValue(DependencyProperty dp)
-        {
-            object value;
-            return _local.TryGetValue(dp, out value) ? value : DependencyProperty.UnsetValue;
-        }
-
         internal bool HasLocalValue(DependencyProperty dp) { return _local.ContainsKey(dp); }
 
         public void SetValue(DependencyProperty dp, object value)
         {
             var old = GetValue(dp);
             _local[dp] = value;
-            Changed(dp, old);
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            var old = GetValue(dp);
-            _local.Remove(dp);
             Changed(dp, old);
         }
 

@@ -17,8 +17,6 @@ namespace System.Windows
             DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), new PropertyMetadata(Visibility.Visible));
         public static readonly DependencyProperty IsHitTestVisibleProperty =
             DependencyProperty.Register("IsHitTestVisible", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
-        public static readonly DependencyProperty OpacityProperty =
-            DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
         public static readonly DependencyProperty RenderTransformProperty =
             DependencyProperty.Register("RenderTransform", typeof(Transform), typeof(UIElement), new PropertyMetadata(null));
         public static readonly DependencyProperty AllowDropProperty =
@@ -28,7 +26,6 @@ namespace System.Windows
 
         public Visibility Visibility { get { return (Visibility)GetValue(VisibilityProperty); } set { SetValue(VisibilityProperty, value); } }
         public bool IsHitTestVisible { get { return (bool)GetValue(IsHitTestVisibleProperty); } set { SetValue(IsHitTestVisibleProperty, value); } }
-        public double Opacity { get { return (double)GetValue(OpacityProperty); } set { SetValue(OpacityProperty, value); } }
         public Transform RenderTransform { get { return (Transform)GetValue(RenderTransformProperty); } set { SetValue(RenderTransformProperty, value); } }
         public bool AllowDrop { get { return (bool)GetValue(AllowDropProperty); } set { SetValue(AllowDropProperty, value); } }
         public Point RenderTransformOrigin { get { return (Point)GetValue(RenderTransformOriginProperty); } set { SetValue(RenderTransformOriginProperty, value); } }
@@ -156,7 +153,6 @@ namespace System.Windows
             DataContextProperty.Inherits = true;
         }
 
-        private ResourceDictionary _resources;
         private readonly List<EventHandler> _layoutUpdated = new List<EventHandler>();
 
         public double Width { get { return (double)GetValue(WidthProperty); } set { SetValue(WidthProperty, value); } }
@@ -174,12 +170,6 @@ namespace System.Windows
 
         public virtual double ActualWidth { get { return double.IsNaN(Width) ? 0 : Width; } }
         public virtual double ActualHeight { get { return double.IsNaN(Height) ? 0 : Height; } }
-
-        public ResourceDictionary Resources
-        {
-            get { return _resources ?? (_resources = new ResourceDictionary()); }
-            set { _resources = value; }
-        }
 
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
@@ -208,11 +198,6 @@ namespace System.Windows
                 if (scope != null && scope.TryGetValue(name, out found)) return found;
             }
             return null;
-        }
-
-        public BindingExpression SetBinding(DependencyProperty dp, Binding binding)
-        {
-            return BindingExpression.Attach(this, dp, binding);
         }
 
         internal bool HasLayoutListeners { get { return _layoutUpdated.Count > 0; } }

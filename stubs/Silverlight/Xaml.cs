@@ -1,7 +1,7 @@
 // Stand-in for Silverlight: XAML read at run time (XamlReader.Load, Application.LoadComponent, templates and
 // the default styles of Themes/generic.xaml). Handles what the project's XAML uses: elements and x:Name,
 // x:Key, property elements, attached properties, content properties, event handlers, {Binding},
-// {TemplateBinding}, {RelativeSource} and the attribute conversions below.
+// {TemplateBinding} and the attribute conversions below.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -118,7 +118,7 @@ namespace System.Windows
                 if (attribute.Name.LocalName == "Name") SetName(instance, attribute.Value);
                 var eventInfo = type.GetEvent(attribute.Name.LocalName);
                 if (eventInfo != null) HookEvent(instance, eventInfo, attribute.Value);
-                else SetMember(instance, attribute.Name.LocalName, attribute.Value, element);
+                else SetMember(instance, attribute.Name.LocalName, attribute.Value);
             }
 
             foreach (var child in element.Elements())
@@ -127,8 +127,6 @@ namespace System.Windows
                 if (dot >= 0) SetPropertyElement(instance, child.Name.LocalName.Substring(dot + 1), child);
                 else AddContent(instance, Create(child), child);
             }
-            var text = string.Concat(element.Nodes().OfType<XText>().Select(t => t.Value)).Trim();
-            if (text.Length > 0) SetMember(instance, ContentPropertyOf(type), text, element);
             _styleTargetType = outerStyleTarget;
         }
 
@@ -155,33 +153,31 @@ namespace System.Windows
             var dp = DependencyProperty.Find(owner, parts[1]);
             if (dp == null)
                 throw new InvalidOperationException("Unknown attached property " + ownerAndName + ".");
-            SetValue(instance, dp, value, context);
+            SetValue(instance, dp, value);
         }
 
-        private void SetMember(object instance, string name, object value, XElement context)
+        private static void SetMember(object instance, string name, object value)
         {
             var dependencyObject = instance as DependencyObject;
             var dp = dependencyObject != null ? DependencyProperty.Find(instance.GetType(), name) : null;
             if (dp != null)
             {
-                SetValue(dependencyObject, dp, value, context);
+                SetValue(dependencyObject, dp, value);
                 return;
             }
             var property = instance.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
             if (property == null) throw new InvalidOperationException("Unknown member " + instance.GetType().Name + "." + name + ".");
-            var text = value as string;
-            if (text != null && text.StartsWith("{") && !text.StartsWith("{}")) value = ParseMarkup(text, context);
             if (value is string && property.PropertyType != typeof(string) && property.PropertyType != typeof(object))
-                value = ConvertText((string)value, property.PropertyType, context);
+                value = ConvertText((string)value, property.PropertyType);
             var list = property.GetValue(instance) as IList;
             if (list != null && property.GetSetMethod() == null) list.Add(value);
             else property.SetValue(instance, value);
         }
 
-        private void SetValue(DependencyObject instance, DependencyProperty dp, object value, XElement context)
+        private static void SetValue(DependencyObject instance, DependencyProperty dp, object value)
         {
             var text = value as string;
-            if (text != null && text.StartsWith("{") && !text.StartsWith("{}")) value = ParseMarkup(text, context);
+            if (text != null && text.StartsWith("{") && !text.StartsWith("{}")) value = ParseMarkup(text);
             var binding = value as Binding;
             if (binding != null)
             {
@@ -189,7 +185,7 @@ namespace System.Windows
                 return;
             }
             if (value is string && dp.PropertyType != typeof(string) && dp.PropertyType != typeof(object))
-                value = ConvertText((string)value, dp.PropertyType, context);
+                value = ConvertText((string)value, dp.PropertyType);
             instance.SetValue(dp, value);
         }
 
@@ -208,13 +204,7 @@ namespace System.Windows
                 foreach (var value in values) list.Add(value);
                 return;
             }
-            if (name == "Resources")
-            {
-                foreach (var pair in propertyElement.Elements().Zip(values, (e, v) => new { e, v }))
-                    ((FrameworkElement)instance).Resources[KeyOf(pair.e, pair.v)] = pair.v;
-                return;
-            }
-            SetMember(instance, name, values.Single(), propertyElement);
+            SetMember(instance, name, values.Single());
         }
 
         private void AddContent(object instance, object value, XElement child)
@@ -225,7 +215,7 @@ namespace System.Windows
                 dictionary[KeyOf(child, value)] = value;
                 return;
             }
-            SetMember(instance, ContentPropertyOf(instance.GetType()), value, child);
+            SetMember(instance, ContentPropertyOf(instance.GetType()), value);
         }
 
         private static object KeyOf(XElement element, object value)
@@ -265,79 +255,30 @@ namespace System.Windows
             return ResolveType(ns + qualifiedName.Substring(colon + 1));
         }
 
-        /// <summary>Reads {Binding …}, {TemplateBinding …}, {RelativeSource …} and {x:Null}.</summary>
-        private object ParseMarkup(string text, XElement context)
+        /// <summary>Reads {Binding}, {Binding Path}, {Binding Path=Path} and {TemplateBinding Property}.</summary>
+        private static Binding ParseMarkup(string text)
         {
-            var body = text.Trim().Substring(1, text.Trim().Length - 2).Trim();
-            var space = body.IndexOf(' ');
-            var kind = space < 0 ? body : body.Substring(0, space);
-            var arguments = SplitArguments(space < 0 ? string.Empty : body.Substring(space + 1));
-            var positional = arguments.Where(a => a.Key == null).Select(a => a.Value).FirstOrDefault();
-            switch (kind)
-            {
-                case "x:Null":
-                    return null;
-                case "RelativeSource":
-                    return new RelativeSource((RelativeSourceMode)Enum.Parse(typeof(RelativeSourceMode), positional ?? arguments.First(a => a.Key == "Mode").Value));
-                case "TemplateBinding":
-                    return new Binding(positional) { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) };
-                case "Binding":
-                    var binding = new Binding(positional);
-                    foreach (var argument in arguments.Where(a => a.Key != null))
-                    {
-                        if (argument.Key == "Path") binding.Path = new PropertyPath(argument.Value);
-                        else if (argument.Key == "RelativeSource") binding.RelativeSource = (RelativeSource)ParseMarkup(argument.Value, context);
-                        else if (argument.Key == "ConverterParameter") binding.ConverterParameter = argument.Value;
-                        else throw new InvalidOperationException("Unsupported binding argument " + argument.Key + ".");
-                    }
-                    return binding;
-            }
-            throw new InvalidOperationException("Unsupported markup extension {" + kind + "}.");
-        }
-
-        private static List<KeyValuePair<string, string>> SplitArguments(string text)
-        {
-            var result = new List<KeyValuePair<string, string>>();
-            int depth = 0, start = 0;
-            for (int i = 0; i <= text.Length; i++)
-            {
-                if (i < text.Length && text[i] == '{') depth++;
-                else if (i < text.Length && text[i] == '}') depth--;
-                else if (i == text.Length || (text[i] == ',' && depth == 0))
-                {
-                    var part = text.Substring(start, i - start).Trim();
-                    start = i + 1;
-                    if (part.Length == 0) continue;
-                    var equals = part.IndexOf('=');
-                    var brace = part.IndexOf('{');
-                    if (equals > 0 && (brace < 0 || equals < brace))
-                        result.Add(new KeyValuePair<string, string>(part.Substring(0, equals).Trim(), part.Substring(equals + 1).Trim()));
-                    else result.Add(new KeyValuePair<string, string>(null, part));
-                }
-            }
-            return result;
+            var parts = text.Trim().TrimStart('{').TrimEnd('}').Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            var path = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+            if (path.StartsWith("Path=")) path = path.Substring("Path=".Length);
+            if (parts[0] == "TemplateBinding") return new Binding(path) { FromTemplatedParent = true };
+            if (parts[0] == "Binding") return new Binding(path);
+            throw new InvalidOperationException("Unsupported markup extension " + text + ".");
         }
 
         /// <summary>The attribute strings' conversions.</summary>
-        internal static object ConvertText(string text, Type type, XElement context)
+        internal static object ConvertText(string text, Type type)
         {
             var culture = CultureInfo.InvariantCulture;
-            type = Nullable.GetUnderlyingType(type) ?? type;
-            if (type == typeof(string) || type == typeof(object)) return text;
             if (type.IsEnum) return Enum.Parse(type, text, true);
-            if (type == typeof(double)) return text == "Auto" ? double.NaN : double.Parse(text, culture);
+            if (type == typeof(double)) return double.Parse(text, culture);
             if (type == typeof(int)) return int.Parse(text, culture);
-            if (type == typeof(bool)) return bool.Parse(text);
-            if (type == typeof(Uri)) return new Uri(text, UriKind.RelativeOrAbsolute);
-            if (type == typeof(Brush) || type == typeof(SolidColorBrush)) return new SolidColorBrush(Colors.Parse(text));
-            if (type == typeof(Color)) return Colors.Parse(text);
-            var numbers = text.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (type == typeof(Brush)) return new SolidColorBrush(Colors.Parse(text));
             if (type == typeof(Thickness))
             {
-                var n = numbers.Select(s => double.Parse(s, culture)).ToArray();
-                return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
+                var n = text.Split(',').Select(t => double.Parse(t, culture)).ToArray();
+                return n.Length == 1 ? new Thickness(n[0]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
-            if (type == typeof(Point)) return new Point(double.Parse(numbers[0], culture), double.Parse(numbers[1], culture));
             if (type == typeof(GridLength))
             {
                 if (text == "Auto") return GridLength.Auto;
