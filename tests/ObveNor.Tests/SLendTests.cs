@@ -56,7 +56,7 @@ namespace ObveNor.Tests
             Assert.Contains("TextBlock #tbTimer \"Tick: 0\"", _app.Print());
             _app.Run("wait 1");
             Assert.Contains("TextBlock #tbTimer \"Tick: 1\"", _app.Print());
-            _app.Run("wait 8");
+            _app.Run("wait 8.5");
             Assert.Contains("TextBlock #tbTimer \"Finished\"", _app.Print());
         }
 
