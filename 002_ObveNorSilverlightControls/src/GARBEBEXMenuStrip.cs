@@ -203,9 +203,10 @@ namespace ObveNor.Silverlight.Controls {
 		}
 
 		private void HideAllMenus() {
-			// Only menus owned by this strip and the proxy grids are removed. Removal is queued on
-			// the dispatcher, so the layer is not changed while it is being enumerated.
-			MenuLayer.Children.ToObservable().Where(o => (o is MenuBase && (o as MenuBase).GARBEBEXMenuStripContext.Equals(this)) || (o is Grid && ((o as Grid).Tag is string && (o as Grid).Tag.ToString() == "proxy")) ).ObserveOnDispatcher().Subscribe(o => MenuLayer.Children.Remove(o));
+			// Only menus owned by this strip and the proxy grids are removed. They are removed at once
+			// from a copy of the list, so the layer is not changed while it is being enumerated and a
+			// menu that ShowMenu adds right after is not already in the layer.
+			MenuLayer.Children.Where(o => (o is MenuBase && (o as MenuBase).GARBEBEXMenuStripContext.Equals(this)) || (o is Grid && ((o as Grid).Tag is string && (o as Grid).Tag.ToString() == "proxy")) ).ToList().ForEach(o => MenuLayer.Children.Remove(o));
 			Panel m = (LayoutContext!=null) ? LayoutContext.FindElement<Grid>(): MenuLayer;
 			if (m.Children.Contains(_cover)) m.Children.Remove(_cover);
 			ChangeLayoutHitTest(true);

@@ -46,6 +46,8 @@ namespace ObveNor.Tests
             Assert.Contains("MenuItem \"New\"", app.Print());
             app.Run("enter Edit");
             Assert.Equal(new[] { "Edit" }, Open(app));
+            app.Run("click Help", "click Edit");
+            Assert.Equal(new[] { "Edit" }, Open(app));
             var cover = All<Button>(app).Single();
             Assert.Same(All<GARBEBEXLayoutPanel>(app).Single().FindElement<Grid>(), VisualTreeHelper.GetParent(cover));
             app.Run("click " + app.At(cover));
