@@ -30,7 +30,7 @@ namespace System.Windows.Data
         internal bool FromTemplatedParent { get; set; }
     }
 
-    public sealed class BindingExpression
+    internal sealed class BindingExpression
     {
         private readonly DependencyObject _target;
         private readonly DependencyProperty _property;
@@ -46,13 +46,12 @@ namespace System.Windows.Data
 
         private bool UsesDataContext { get { return !_binding.FromTemplatedParent; } }
 
-        internal static BindingExpression Attach(DependencyObject target, DependencyProperty property, Binding binding)
+        internal static void Attach(DependencyObject target, DependencyProperty property, Binding binding)
         {
             target.Bindings.RemoveAll(b => b._property == property);
             var expression = new BindingExpression(target, property, binding);
             target.Bindings.Add(expression);
             expression.Update();
-            return expression;
         }
 
         /// <summary>Re-reads the DataContext bindings of an element and everything under it.</summary>
@@ -67,10 +66,8 @@ namespace System.Windows.Data
             foreach (var unsubscribe in _unsubscribe) unsubscribe();
             _unsubscribe.Clear();
 
-            object source;
-            if (_binding.FromTemplatedParent) source = ((FrameworkElement)_target).TemplatedParent;
-            else source = _property == FrameworkElement.DataContextProperty
-                ? (((UIElement)_target).VisualParent != null ? ((UIElement)_target).VisualParent.GetValue(_property) : null)
+            var source = _binding.FromTemplatedParent
+                ? ((FrameworkElement)_target).TemplatedParent
                 : _target.GetValue(FrameworkElement.DataContextProperty);
             if (source == null) return;
 

@@ -1,6 +1,7 @@
 // Stand-in for Silverlight: dependency properties (defaults, local and style values, change callbacks,
 // attached properties). Only what the project's code and XAML call.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Data;
 
@@ -44,6 +45,8 @@ namespace System.Windows
             PropertyType = propertyType;
             OwnerType = ownerType;
             Metadata = metadata;
+            var value = metadata != null ? metadata.DefaultValue : null;
+            DefaultValue = value == null && propertyType.IsValueType ? Activator.CreateInstance(propertyType) : value;
         }
 
         internal string Name { get; private set; }
@@ -62,15 +65,7 @@ namespace System.Windows
             return new DependencyProperty(name, propertyType, ownerType, defaultMetadata);
         }
 
-        internal object DefaultValue
-        {
-            get
-            {
-                var value = Metadata != null ? Metadata.DefaultValue : null;
-                if (value == null && PropertyType.IsValueType) value = Activator.CreateInstance(PropertyType);
-                return value;
-            }
-        }
+        internal object DefaultValue { get; private set; }
 
         /// <summary>Finds the property named <paramref name="name"/> on a type or its bases (its NameProperty field).</summary>
         internal static DependencyProperty Find(Type type, string name)
@@ -117,15 +112,10 @@ namespace System.Windows
 
         internal void SetStyleValues(IEnumerable<KeyValuePair<DependencyProperty, object>> values)
         {
-            var old = _styled ?? new Dictionary<DependencyProperty, object>();
-            _styled = new Dictionary<DependencyProperty, object>();
-            var before = new Dictionary<DependencyProperty, object>();
-            foreach (var dp in old.Keys) before[dp] = GetValue(dp);
-            foreach (var pair in values)
-            {
-                if (!before.ContainsKey(pair.Key)) before[pair.Key] = GetValue(pair.Key);
-                _styled[pair.Key] = pair.Value;
-            }
+            var styled = new Dictionary<DependencyProperty, object>();
+            foreach (var pair in values) styled[pair.Key] = pair.Value;
+            var before = (_styled ?? styled).Keys.Union(styled.Keys).ToDictionary(dp => dp, GetValue);
+            _styled = styled;
             foreach (var pair in before) Changed(pair.Key, pair.Value);
         }
 
