@@ -65,7 +65,7 @@ namespace ObveNor.Tests
         public void RemovedTabItemsAndWindowsAreRestoredToTheirOldSlots()
         {
             var app = Hosted.SLend();
-            var right = (GARBEBEXStackPanel)((GARBEBEXStackPanel)app.Find<GARBEBEXLayoutPanel>("liquidLayout").Children[0]).Children[1];
+            var right = (GARBEBEXStackPanel)((GARBEBEXStackPanel)app.Layout.Children[0]).Children[1];
             var twoTabs = (GARBEBEXTabWindow)right.Children[2];
             var tab = twoTabs.Children[0];
             var window = (GARBEBEXTabWindow)right.Children[1];
@@ -89,7 +89,7 @@ namespace ObveNor.Tests
         public void WindowWithoutAPreviousContainerIsRestoredFloatingInItsLayout()
         {
             var app = Hosted.SLend();
-            var layout = app.Find<GARBEBEXLayoutPanel>("liquidLayout");
+            var layout = app.Layout;
             var right = (GARBEBEXStackPanel)((GARBEBEXStackPanel)layout.Children[0]).Children[1];
             var window = (WindowBase)right.Children[1];
 

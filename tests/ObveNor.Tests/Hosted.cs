@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using System.Windows.Media;
 using Host;
 using ObveNor.Silverlight.Controls;
 using Xunit;
@@ -68,6 +70,21 @@ namespace ObveNor.Tests
         {
             return Run(command + " " + At(element));
         }
+
+        /// <summary>The element and everything under it, in tree order.</summary>
+        public static IEnumerable<DependencyObject> Walk(DependencyObject element)
+        {
+            yield return element;
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+                foreach (var e in Walk(VisualTreeHelper.GetChild(element, i))) yield return e;
+        }
+
+        public IEnumerable<T> All<T>()
+        {
+            return Walk(Application.RootVisual).OfType<T>();
+        }
+
+        public GARBEBEXLayoutPanel Layout { get { return All<GARBEBEXLayoutPanel>().Single(); } }
 
         public T Find<T>(string target) where T : class
         {

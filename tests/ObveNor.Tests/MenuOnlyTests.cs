@@ -14,27 +14,15 @@ namespace ObveNor.Tests
     {
         private const string New = "MenuItem 'New' was selected using a MenuItem level event handler.";
 
-        private static IEnumerable<DependencyObject> Walk(DependencyObject element)
-        {
-            yield return element;
-            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-                foreach (var e in Walk(VisualTreeHelper.GetChild(element, i))) yield return e;
-        }
-
-        private static IEnumerable<T> All<T>(Hosted app)
-        {
-            return Walk(app.Application.RootVisual).OfType<T>();
-        }
-
         /// <summary>The titles of the menus on screen, in tree order.</summary>
         private static string[] Open(Hosted app)
         {
-            return All<Menu>(app).Select(m => m.Title).ToArray();
+            return app.All<Menu>().Select(m => m.Title).ToArray();
         }
 
         private static string[] Messages(Hosted app)
         {
-            return Walk(All<ListBox>(app).Single()).OfType<TextBlock>().Select(t => t.Text).ToArray();
+            return Hosted.Walk(app.All<ListBox>().Single()).OfType<TextBlock>().Select(t => t.Text).ToArray();
         }
 
         [Fact]
@@ -48,8 +36,8 @@ namespace ObveNor.Tests
             Assert.Equal(new[] { "Edit" }, Open(app));
             app.Run("click Help", "click Edit");
             Assert.Equal(new[] { "Edit" }, Open(app));
-            var cover = All<Button>(app).Single();
-            Assert.Same(All<GARBEBEXLayoutPanel>(app).Single().FindElement<Grid>(), VisualTreeHelper.GetParent(cover));
+            var cover = app.All<Button>().Single();
+            Assert.Same(app.Layout.FindElement<Grid>(), VisualTreeHelper.GetParent(cover));
             app.Run("click " + app.At(cover));
             Assert.Empty(Open(app));
             Assert.DoesNotContain("no-hit", app.Print());
@@ -57,7 +45,7 @@ namespace ObveNor.Tests
             Assert.Equal(new[] { "Help" }, Open(app));
             app.Run("click LUCALUCAMenuStripTitleWrapper");
             Assert.Empty(Open(app));
-            Assert.Empty(All<Button>(app));
+            Assert.Empty(app.All<Button>());
         }
 
         [Fact]
@@ -93,7 +81,7 @@ namespace ObveNor.Tests
                 "MenuItem 'Contents' was selected using a Menu Command Binding.",
             }, Messages(app));
             Assert.Empty(Open(app));
-            Assert.Empty(All<Button>(app));
+            Assert.Empty(app.All<Button>());
         }
 
         [Fact]
@@ -122,7 +110,7 @@ namespace ObveNor.Tests
         public void ToggleWindowRemovesTheTestWindowAndRestoresItWhereItWas()
         {
             var app = Hosted.MenuOnly();
-            var window = All<GARBEBEXWindow>(app).Single();
+            var window = app.All<GARBEBEXWindow>().Single();
             var parent = VisualTreeHelper.GetParent(window);
 
             app.Run("click Help", "click \"Toggle Window\"");
@@ -151,7 +139,7 @@ namespace ObveNor.Tests
             Assert.Equal(new[] { "File", "Recent" }, Open(app));
 
             app.Run("click LUCALUCAMenuStripTitleWrapper", "click Help");
-            var separator = All<MenuItemSeparator>(app).Single();
+            var separator = app.All<MenuItemSeparator>().Single();
             var line = (Border)VisualTreeHelper.GetChild(separator, 0);
             Assert.Equal(1, line.Height);
             Assert.NotNull(line.Background);
@@ -186,13 +174,13 @@ namespace ObveNor.Tests
             strip.Children.Add(new MenuItem { Text = "Loose" });
             strip.Children.Add(new Menu { Title = "One", Children = { new MenuItem { Text = "1a" } } });
             strip.Children.Add(new Menu { Title = "Two", Children = { new MenuItem { Text = "2a" } } });
-            All<GARBEBEXLayoutPanel>(app).Single().GARBEBEXMenuStripContext = strip;
+            app.Layout.GARBEBEXMenuStripContext = strip;
             app.Print();
 
             app.Run("click One");
-            Assert.Same(strip.Children[1], All<Menu>(app).Single());
+            Assert.Same(strip.Children[1], app.All<Menu>().Single());
             app.Run("enter Two");
-            Assert.Same(strip.Children[2], All<Menu>(app).Single());
+            Assert.Same(strip.Children[2], app.All<Menu>().Single());
         }
     }
 }

@@ -11,7 +11,7 @@ namespace ObveNor.Tests
     {
         private readonly Hosted _app = Hosted.SLend();
 
-        private GARBEBEXLayoutPanel Layout { get { return _app.Find<GARBEBEXLayoutPanel>("liquidLayout"); } }
+        private GARBEBEXLayoutPanel Layout { get { return _app.Layout; } }
         private GARBEBEXStackPanel RootPanel { get { return (GARBEBEXStackPanel)Layout.Children[0]; } }
         private GARBEBEXStackPanel RightPanel { get { return (GARBEBEXStackPanel)RootPanel.Children[1]; } }
 

@@ -15,7 +15,7 @@ namespace ObveNor.Tests
     {
         private readonly Hosted _app = Hosted.SLend();
 
-        private GARBEBEXLayoutPanel Layout { get { return _app.Find<GARBEBEXLayoutPanel>("liquidLayout"); } }
+        private GARBEBEXLayoutPanel Layout { get { return _app.Layout; } }
         private GARBEBEXStackPanel Root { get { return (GARBEBEXStackPanel)Layout.Children[0]; } }
         private GARBEBEXStackPanel Right { get { return (GARBEBEXStackPanel)Root.Children[1]; } }
         private GARBEBEXWindow Floating { get { return Layout.Children.OfType<GARBEBEXWindow>().Single(); } }
@@ -27,23 +27,13 @@ namespace ObveNor.Tests
             _app.Do("up", handle);
         }
 
-        private static IEnumerable<UIElement> Descendants(UIElement element)
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-            {
-                var child = (UIElement)VisualTreeHelper.GetChild(element, i);
-                yield return child;
-                foreach (var d in Descendants(child)) yield return d;
-            }
-        }
-
         /// <summary>The zones a drag shows, each with the hot spot that hands a release on to it.</summary>
         private List<Tuple<GARBEBEXDropZoneBase, UIElement>> Zones()
         {
             var handlers = typeof(UIElement).GetField("MouseLeftButtonUp", BindingFlags.NonPublic | BindingFlags.Instance);
             var layer = Layout.RootVisual.Children.OfType<Canvas>().SingleOrDefault();
             if (layer == null) return new List<Tuple<GARBEBEXDropZoneBase, UIElement>>();
-            return Descendants(layer).Select(e => new { e, handler = handlers.GetValue(e) as Delegate })
+            return Hosted.Walk(layer).OfType<UIElement>().Select(e => new { e, handler = handlers.GetValue(e) as Delegate })
                 .Where(x => x.handler != null && x.handler.Target is GARBEBEXDropZoneBase)
                 .Select(x => Tuple.Create((GARBEBEXDropZoneBase)x.handler.Target, x.e)).ToList();
         }
