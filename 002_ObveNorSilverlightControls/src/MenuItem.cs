@@ -36,6 +36,10 @@ namespace ObveNor.Silverlight.Controls {
     /// Reference to the menu item root container in the template
     /// </summary>
     Grid _menuItemRoot;
+    /// <summary>
+    /// The pending close of the sub menu, started when the mouse leaves this item
+    /// </summary>
+    IDisposable _pendingClose;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="MenuItem"/> class.
@@ -91,6 +95,8 @@ namespace ObveNor.Silverlight.Controls {
       }
       //Monitor for the mouse entering this item so any other open submenu closes and our own submenu opens
       _menuItemRoot.MouseEnter += (_, __) => {
+        //Cancel a close started by leaving this item, so the sub menu stays open while the mouse is back on it
+        if (_pendingClose != null) _pendingClose.Dispose();
         //Close submenu that is currently open
         if (((Menu)ParentMenuElement).CurrentSubMenu != null && ((Menu)ParentMenuElement).CurrentSubMenu != SubMenu) {
           ((Menu)ParentMenuElement).CurrentSubMenu.Remove();
@@ -99,12 +105,12 @@ namespace ObveNor.Silverlight.Controls {
         if (SubMenu != null) ShowSubMenu();
       };
       //Monitor for submenu's being closed if this menu has a sub menu after 0.3 seconds. If the mouse is in the sub menu by then, nothing should happen.
-      _menuItemRoot.MouseLeave += (_, __) => Observable.Timer(TimeSpan.FromSeconds(.3)).ObserveOnDispatcher().Subscribe(o => {
+      _menuItemRoot.MouseLeave += (_, __) => _pendingClose = Observable.Timer(TimeSpan.FromSeconds(.3)).ObserveOnDispatcher().Subscribe(o => {
         //Make sure we have a sub menu and the mouse isn't in it
         if (SubMenu != null && !_mouseInSubMenu) {
           // This runs 0.3 seconds after leaving the item, which gives the mouse time to reach the
           // submenu and set _mouseInSubMenu first. ObserveOnDispatcher brings the callback back to
-          // the UI thread. Every MouseLeave starts its own timer, and none is ever cancelled.
+          // the UI thread. Entering this item again cancels the timer.
           HideSubMenu();
         }
       });

@@ -68,6 +68,17 @@ namespace ObveNor.Tests
         }
 
         [Fact]
+        public void ComingBackToTheItemKeepsItsSubmenuOpen()
+        {
+            var app = Hosted.MenuOnly();
+
+            app.Run("click File", "enter Recent", "leave Recent", "enter Recent", "wait 0.5");
+            Assert.Equal(new[] { "File", "Recent" }, Open(app));
+            app.Run("leave Recent", "wait 0.5");
+            Assert.Equal(new[] { "File" }, Open(app));
+        }
+
+        [Fact]
         public void EachMenuAnswersASelectionItsOwnWayAndCloses()
         {
             var app = Hosted.MenuOnly();
