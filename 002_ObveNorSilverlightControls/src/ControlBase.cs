@@ -61,12 +61,14 @@ namespace ObveNor.Silverlight.Controls
         }
 
         /// <summary>
-        /// Gives the stored value, or the type's default when none of that type was stored.
+        /// Gives the stored value, the property's default when nothing was stored, or the type's
+        /// default when the value is not of that type.
         /// </summary>
         public T RetrieveProperty<T>(DependencyProperty property)
         {
             object value;
-            return _storedProperties.TryGetValue(property, out value) && value is T ? (T)value : default(T);
+            if (!_storedProperties.TryGetValue(property, out value)) value = property.GetMetadata(GetType()).DefaultValue;
+            return value is T ? (T)value : default(T);
         }
     }
 }

@@ -253,10 +253,13 @@ namespace ObveNor.Silverlight.Controls
                                                                      : System.Windows.Controls.Orientation.Horizontal;
             }
 
-            // With at most one child, this panel is re-used directly. Left/Top puts the window
-            // first; Right/Bottom appends it.
+            // With at most one child, this panel is re-used directly, turned to the drop edge's axis
+            // (the split zones lie across it). Left/Top puts the window first; Right/Bottom appends it.
             if (Children.Count <= 1)
             {
+                Orientation = Orientation == GARBEBEXStackPanelOrientation.Horizontal
+                                  ? GARBEBEXStackPanelOrientation.Vertical
+                                  : GARBEBEXStackPanelOrientation.Horizontal;
                 switch (dropZone.InsertType)
                 {
                     case InsertType.Left:

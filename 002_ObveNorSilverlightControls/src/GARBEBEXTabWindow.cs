@@ -82,11 +82,12 @@ namespace ObveNor.Silverlight.Controls
       this.RemoveChild(source);
 
       // After removing source the list is one shorter, so an index equal to Count means target was
-      // last and source goes to the end.
+      // last and source goes to the end. Otherwise source takes target's old index, which puts it
+      // after target when it came before it, and before target when it came after it.
       if (indexTarget == this.Children.Count)
         this.AddChild(source);
       else
-        this.InsertChild(indexSource > indexTarget ? indexTarget : indexTarget + 1, source);
+        this.InsertChild(indexTarget, source);
     }
 
     /// <summary>

@@ -22,7 +22,7 @@ namespace ObveNor.Silverlight.Controls
         internal void ForceWindowDragState(FrameworkElement dragHandle, Point offset)
         {
             //determine the right ZOrder for the window (put "on-top")
-            Canvas.SetZIndex(ClickTargetLookup[dragHandle].DragElement, ZOrder++);
+            Canvas.SetZIndex(ClickTargetLookup[dragHandle].DragElement, ++ZOrder);
 
             //set the cursor
             CurrentCursor = Cursors.Arrow;

@@ -215,7 +215,9 @@ namespace ObveNor.Silverlight.Controls
             var manipulator = LayoutContext.WindowManipulator;
             if (!manipulator.GetRegisteredWindows().Contains(this))
             {
-                manipulator.RegisterWindow(this, XOffset, YOffset);
+                // Only a floating window takes its offsets; a docked one sits in its cell.
+                var docked = ContainerContext is GARBEBEXStackPanel;
+                manipulator.RegisterWindow(this, docked ? 0 : XOffset, docked ? 0 : YOffset);
                 XOffset = YOffset = 0;
             }
             RegisterDockEvents();

@@ -67,6 +67,11 @@ namespace System.Windows
 
         internal object DefaultValue { get; private set; }
 
+        public PropertyMetadata GetMetadata(Type forType)
+        {
+            return new PropertyMetadata(DefaultValue);
+        }
+
         /// <summary>Finds the property named <paramref name="name"/> on a type or its bases (its NameProperty field).</summary>
         internal static DependencyProperty Find(Type type, string name)
         {

@@ -50,7 +50,6 @@ namespace ObveNor.Tests
         public void DraggingAFloatingWindowMovesItByThePointersTravelAndBringsItToTheFront()
         {
             var toolbar = _app.Find<GARBEBEXToolBar>("toolbar1");
-            Drag(Floating.DragHandle, 30, 20);
             Drag(toolbar.DragHandle, 10, 10);
             Assert.True(Canvas.GetZIndex(toolbar) > Canvas.GetZIndex(Floating));
 
@@ -85,6 +84,24 @@ namespace ObveNor.Tests
 
             drag(window.ResizerBottomRight, "180 100");
             Assert.Contains("GARBEBEXWindow [Normal] at -20,-10 202×112", app.Print());
+
+            drag(window.WidthResizerLeft, "400 0");
+            drag(window.HeightResizerTop, "0 400");
+            Assert.Contains("GARBEBEXWindow [Normal] at 132,52 50×50", app.Print());
+        }
+
+        [Fact]
+        public void ADockedWindowsResizerDoesNothingAndLeavesDraggingWorking()
+        {
+            var docked = (WindowBase)Root.Children[0];
+            _app.Do("down", docked.WidthResizerRight);
+            _app.Run("move 100 100");
+            _app.Do("up", docked.WidthResizerRight);
+
+            Drag(Floating.DragHandle, 70, 60);
+
+            Assert.Contains("GARBEBEXWindow [Normal] at 70,60 200×120", _app.Print());
+            Assert.True(double.IsNaN(docked.Width));
         }
 
         [Fact]
@@ -117,6 +134,21 @@ namespace ObveNor.Tests
             Assert.False(window.DragEnabled);
             Assert.True(double.IsNaN(window.Width));
             Assert.Equal(new Point(), window.TransformToVisual(Root).Transform(new Point()));
+        }
+
+        [Fact]
+        public void AWholePanelEdgeOfARootWithOneChildTurnsItToThatEdge()
+        {
+            var window = Floating;
+            Right.Children[2].Remove();
+            Right.Children[1].Remove();
+            Root.Children[0].Remove();
+            var last = Root.Children.Single();
+
+            DropOn(window.DragHandle, z => z.DropZoneAction == "split" && ((EdgeDockingDropZone)z).InsertType == InsertType.Top);
+
+            Assert.Equal(GARBEBEXStackPanelOrientation.Vertical, Root.Orientation);
+            Assert.Equal(new ControlBase[] { window, last }, Root.Children);
         }
 
         [Fact]
@@ -172,6 +204,20 @@ namespace ObveNor.Tests
         }
 
         [Fact]
+        public void ATabDraggedOntoTheNextTabTakesItsPlace()
+        {
+            _app.Run("click Add Window");
+            var target = (GARBEBEXTabWindow)Root.Children[0];
+            var added = Layout.Children.OfType<GARBEBEXTabWindow>().Single();
+            DropOn(added.DragHandle, z => z is UpperHighlightingDropZone && z.Source == target);
+            var tabs = target.Children.ToList();
+
+            _app.Run("down \"Tab Window 1\"", "enter \"Tab Window 2\"", "up \"Tab Window 1\"");
+
+            Assert.Equal(new[] { tabs[1], tabs[0], tabs[2] }, target.Children);
+        }
+
+        [Fact]
         public void StackPanelsLayChildrenInCellsBehindSplittersAndStayWholeWhenOneGoes()
         {
             var grid = (Grid)VisualTreeHelper.GetChild(Root, 0);
@@ -211,6 +257,7 @@ namespace ObveNor.Tests
             _app.Do("leave", first.DragHandle);
             var detached = Layout.Children.OfType<GARBEBEXTabWindow>().Single();
             Assert.Same(tab1, detached.Children.Single());
+            Assert.True(Canvas.GetZIndex(detached) > Canvas.GetZIndex(Floating));
             Assert.Empty(Zones());
             _app.Run("move 300 200", "wait 0.5");
             Assert.NotEmpty(Zones());
@@ -256,6 +303,24 @@ namespace ObveNor.Tests
             Assert.Same(tab, restored.Children.Single());
             _app.Run("tree");
             Assert.Contains("GARBEBEXTabWindow [Normal] at 100,50 242×152", _app.Print());
+        }
+
+        [Fact]
+        public void ATabWithNothingStoredComesBackFloatingAtItsAutomaticSize()
+        {
+            _app.Run("click Add Window");
+            var debugWindow = (GARBEBEXTabWindow)Right.Children[0];
+            DropOn(Layout.Children.OfType<GARBEBEXTabWindow>().Single().DragHandle, z => z is UpperHighlightingDropZone && z.Source == debugWindow);
+            _app.Run("click Debug", "click Close");
+            for (var i = 0; i < 2; i++)
+            {
+                _app.Run("click View");
+                _app.Do("click", _app.All<MenuItem>().Single(m => m.Text == "Debug"));
+            }
+
+            var restored = Layout.Children.OfType<GARBEBEXTabWindow>().Single();
+            Assert.Equal("Debug", restored.Children.Single().Name);
+            Assert.Contains("GARBEBEXTabWindow [Normal]" + Environment.NewLine, _app.Print());
         }
 
         [Fact]

@@ -191,8 +191,8 @@ namespace ObveNor.Silverlight.Controls.Windows
         public event EventHandler<WindowManipulationEventArgs> WindowResizeComplete;
 
         /// <summary>
-        /// Post-incremented on every drag start, so the most recently grabbed window gets the
-        /// highest Z index and draws in front.
+        /// Pre-incremented on every drag start, so the most recently grabbed window gets a Z index
+        /// above every other window's and draws in front.
         /// </summary>
         protected int ZOrder { get; set; }
 
@@ -284,11 +284,12 @@ namespace ObveNor.Silverlight.Controls.Windows
             if (win == null) return;
 
             // Any transform other than TransformDrag is a resize; a window with resizing disabled
-            // stops here, before the cursor or mouse handlers are set.
+            // disarms it and stops here, before the cursor or mouse handlers are set.
             if (CurrentTransformDelegate != TransformDrag)
             {
                 if (!win.ResizeEnabled)
                 {
+                    CurrentTransformDelegate = null;
                     return;
                 }
 
@@ -298,7 +299,7 @@ namespace ObveNor.Silverlight.Controls.Windows
             {
                 // set Z based on the dragdelegate
                 // put front most
-                Canvas.SetZIndex(win.DragElement, ZOrder++);
+                Canvas.SetZIndex(win.DragElement, ++ZOrder);
 
                 base.FinalizeLeftMouseButtonDown(element, e);
 
@@ -375,6 +376,8 @@ namespace ObveNor.Silverlight.Controls.Windows
             g.Children.Add(tsN);
 
             var newWidth = target.Width + -tsN.X > 50 ? target.Width + -tsN.X : 50;
+            // At the floor of 50 the window shifts only by what its width changed.
+            if (target.Width + -tsN.X < 50) tsN.X = target.Width - 50;
 
             target.Width = newWidth;
             target.RenderTransform = g;
@@ -398,6 +401,7 @@ namespace ObveNor.Silverlight.Controls.Windows
             g.Children.Add(tsN);
 
             var newHeight = target.Height + -tsN.Y > 50 ? target.Height + -tsN.Y : 50;
+            if (target.Height + -tsN.Y < 50) tsN.Y = target.Height - 50;
 
             target.Height = newHeight;
             target.RenderTransform = g;
