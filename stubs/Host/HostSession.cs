@@ -192,7 +192,6 @@ namespace Host
 
         private void Bubble(UIElement source, MouseEventKind kind, MouseEventArgs args)
         {
-            args.OriginalSource = source;
             args.Position = _pointer;
             for (var e = source; e != null; e = e.VisualParent)
             {
@@ -228,8 +227,8 @@ namespace Host
         {
             var old = _pointerPath;
             _pointerPath = path;
-            foreach (var e in old.Where(e => !path.Contains(e)).Reverse()) e.RaiseMouse(MouseEventKind.Leave, new MouseEventArgs { Position = _pointer, OriginalSource = e });
-            foreach (var e in path.Where(e => !old.Contains(e))) e.RaiseMouse(MouseEventKind.Enter, new MouseEventArgs { Position = _pointer, OriginalSource = e });
+            foreach (var e in old.Where(e => !path.Contains(e)).Reverse()) e.RaiseMouse(MouseEventKind.Leave, new MouseEventArgs { Position = _pointer });
+            foreach (var e in path.Where(e => !old.Contains(e))) e.RaiseMouse(MouseEventKind.Enter, new MouseEventArgs { Position = _pointer });
         }
 
         /// <summary>One element a line, indented by depth: @N Type #name "text" [State] at X,Y W×H z=N collapsed no-hit.</summary>

@@ -98,7 +98,6 @@ namespace System.Windows.Controls
         protected virtual void OnMouseLeave(MouseEventArgs e) { }
     }
 
-    /// <summary>A control whose Content is shown directly while it has no template.</summary>
     [ContentProperty("Content")]
     public class ContentControl : Control
     {
@@ -106,24 +105,6 @@ namespace System.Windows.Controls
             DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(null));
 
         public object Content { get { return GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
-
-        internal override IEnumerable<UIElement> VisualChildren
-        {
-            get
-            {
-                if (TemplateRoot != null) return new[] { TemplateRoot };
-                var content = Content as UIElement;
-                return content != null ? new[] { content } : Enumerable.Empty<UIElement>();
-            }
-        }
-
-        internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
-        {
-            base.OnPropertyChanged(e);
-            if (e.Property != ContentProperty || TemplateRoot != null) return;
-            DetachChild(e.OldValue as UIElement);
-            AttachChild(e.NewValue as UIElement);
-        }
     }
 
     [ContentProperty("Content")]
@@ -165,13 +146,6 @@ namespace System.Windows.Controls
             var item = this[index];
             base.RemoveItem(index);
             _owner.DetachChild(item);
-        }
-
-        protected override void SetItem(int index, UIElement item)
-        {
-            _owner.DetachChild(this[index]);
-            _owner.AttachChild(item);
-            base.SetItem(index, item);
         }
 
         protected override void ClearItems()
@@ -278,7 +252,6 @@ namespace System.Windows.Controls
 
         public static void SetRow(FrameworkElement element, int value) { element.SetValue(RowProperty, value); }
         public static void SetColumn(FrameworkElement element, int value) { element.SetValue(ColumnProperty, value); }
-        public static int GetColumn(FrameworkElement element) { return (int)element.GetValue(ColumnProperty); }
         public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue(RowSpanProperty, value); }
         public static void SetColumnSpan(FrameworkElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
     }
@@ -334,13 +307,10 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty CommandProperty =
             DependencyProperty.Register("Command", typeof(ICommand), typeof(Button), new PropertyMetadata(null));
-        public static readonly DependencyProperty CommandParameterProperty =
-            DependencyProperty.Register("CommandParameter", typeof(object), typeof(Button), new PropertyMetadata(null));
 
         private bool _pressed;
 
         public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
-        public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
 
         public event RoutedEventHandler Click;
 
@@ -355,8 +325,8 @@ namespace System.Windows.Controls
             if (!_pressed) return;
             _pressed = false;
             e.Handled = true;
-            if (Click != null) Click(this, new RoutedEventArgs { OriginalSource = this });
-            if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
+            if (Click != null) Click(this, new RoutedEventArgs());
+            if (Command != null && Command.CanExecute(null)) Command.Execute(null);
         }
     }
 

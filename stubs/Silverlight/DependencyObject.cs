@@ -78,8 +78,6 @@ namespace System.Windows
             var field = type.GetField(name + "Property", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);
             return field != null ? field.GetValue(null) as DependencyProperty : null;
         }
-
-        public override string ToString() { return OwnerType.Name + "." + Name; }
     }
 
     public class DependencyObject

@@ -24,17 +24,15 @@ namespace System.Windows.Input
 
     public sealed class Cursor
     {
-        private readonly string _name;
-        internal Cursor(string name) { _name = name; }
-        public override string ToString() { return _name; }
+        internal Cursor() { }
     }
 
     public static class Cursors
     {
-        public static readonly Cursor Arrow = new Cursor("Arrow");
-        public static readonly Cursor SizeWE = new Cursor("SizeWE");
-        public static readonly Cursor SizeNS = new Cursor("SizeNS");
-        public static readonly Cursor SizeNWSE = new Cursor("SizeNWSE");
-        public static readonly Cursor SizeNESW = new Cursor("SizeNESW");
+        public static readonly Cursor Arrow = new Cursor();
+        public static readonly Cursor SizeWE = new Cursor();
+        public static readonly Cursor SizeNS = new Cursor();
+        public static readonly Cursor SizeNWSE = new Cursor();
+        public static readonly Cursor SizeNESW = new Cursor();
     }
 }

@@ -17,8 +17,6 @@ namespace System.Windows.Media
         {
             return new Color { A = a, R = r, G = g, B = b };
         }
-
-        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
     }
 
     public static class Colors
@@ -32,13 +30,6 @@ namespace System.Windows.Media
 
         internal static Color Parse(string text)
         {
-            if (text.StartsWith("#"))
-            {
-                var hex = text.Substring(1);
-                if (hex.Length == 6) hex = "FF" + hex;
-                var v = Convert.ToUInt32(hex, 16);
-                return Color.FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-            }
             var named = typeof(Colors).GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
             if (named == null) throw new FormatException("Unknown colour '" + text + "'.");
             return (Color)named.GetValue(null);
@@ -52,7 +43,6 @@ namespace System.Windows.Media
         public SolidColorBrush() { }
         public SolidColorBrush(Color color) { Color = color; }
         public Color Color { get; set; }
-        public override string ToString() { return Color.ToString(); }
     }
 
     public abstract class GeneralTransform

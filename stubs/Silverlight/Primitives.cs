@@ -1,5 +1,4 @@
 // Stand-in for Silverlight: plain value types and enums the project uses.
-using System.Globalization;
 
 namespace System.Windows
 {
@@ -13,7 +12,6 @@ namespace System.Windows
         public Point(double x, double y) : this() { X = x; Y = y; }
         public double X { get; set; }
         public double Y { get; set; }
-        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "{0},{1}", X, Y); }
     }
 
     public struct Rect
@@ -54,8 +52,6 @@ namespace System.Windows
 
     public struct GridLength
     {
-        public GridLength(double pixels) : this(pixels, GridUnitType.Pixel) { }
-
         public GridLength(double value, GridUnitType type) : this()
         {
             Value = value;
@@ -83,7 +79,6 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);

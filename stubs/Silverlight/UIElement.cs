@@ -209,12 +209,12 @@ namespace System.Windows
 
         internal void RaiseLoaded()
         {
-            if (Loaded != null) Loaded(this, new RoutedEventArgs { OriginalSource = this });
+            if (Loaded != null) Loaded(this, new RoutedEventArgs());
         }
 
         internal void RaiseUnloaded()
         {
-            if (Unloaded != null) Unloaded(this, new RoutedEventArgs { OriginalSource = this });
+            if (Unloaded != null) Unloaded(this, new RoutedEventArgs());
         }
 
         internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)

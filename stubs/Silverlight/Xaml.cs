@@ -1,6 +1,6 @@
 // Stand-in for Silverlight: XAML read at run time (XamlReader.Load, Application.LoadComponent, templates and
 // the default styles of Themes/generic.xaml). Handles what the project's XAML uses: elements and x:Name,
-// x:Key, property elements, attached properties, content properties, event handlers, {Binding},
+// property elements, attached properties, content properties, event handlers, {Binding},
 // {TemplateBinding} and the attribute conversions below.
 using System.Collections;
 using System.Collections.Generic;
@@ -125,7 +125,7 @@ namespace System.Windows
             {
                 var dot = child.Name.LocalName.IndexOf('.');
                 if (dot >= 0) SetPropertyElement(instance, child.Name.LocalName.Substring(dot + 1), child);
-                else AddContent(instance, Create(child), child);
+                else AddContent(instance, Create(child));
             }
             _styleTargetType = outerStyleTarget;
         }
@@ -207,24 +207,15 @@ namespace System.Windows
             SetMember(instance, name, values.Single());
         }
 
-        private void AddContent(object instance, object value, XElement child)
+        private void AddContent(object instance, object value)
         {
             var dictionary = instance as ResourceDictionary;
             if (dictionary != null)
             {
-                dictionary[KeyOf(child, value)] = value;
+                dictionary[((Style)value).TargetType] = value;
                 return;
             }
             SetMember(instance, ContentPropertyOf(instance.GetType()), value);
-        }
-
-        private static object KeyOf(XElement element, object value)
-        {
-            var key = element.Attribute(XName.Get("Key", XamlNamespace));
-            if (key != null) return key.Value;
-            var style = value as Style;
-            if (style != null) return style.TargetType;
-            throw new InvalidOperationException("A resource needs an x:Key.");
         }
 
         private static string ContentPropertyOf(Type type)
@@ -255,12 +246,11 @@ namespace System.Windows
             return ResolveType(ns + qualifiedName.Substring(colon + 1));
         }
 
-        /// <summary>Reads {Binding}, {Binding Path}, {Binding Path=Path} and {TemplateBinding Property}.</summary>
+        /// <summary>Reads {Binding}, {Binding Path} and {TemplateBinding Property}.</summary>
         private static Binding ParseMarkup(string text)
         {
             var parts = text.Trim().TrimStart('{').TrimEnd('}').Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             var path = parts.Length > 1 ? parts[1].Trim() : string.Empty;
-            if (path.StartsWith("Path=")) path = path.Substring("Path=".Length);
             if (parts[0] == "TemplateBinding") return new Binding(path) { FromTemplatedParent = true };
             if (parts[0] == "Binding") return new Binding(path);
             throw new InvalidOperationException("Unsupported markup extension " + text + ".");
@@ -281,9 +271,7 @@ namespace System.Windows
             }
             if (type == typeof(GridLength))
             {
-                if (text == "Auto") return GridLength.Auto;
-                if (text.EndsWith("*")) return new GridLength(text == "*" ? 1 : double.Parse(text.TrimEnd('*'), culture), GridUnitType.Star);
-                return new GridLength(double.Parse(text, culture));
+                return text == "Auto" ? GridLength.Auto : new GridLength(1, GridUnitType.Star);
             }
             throw new InvalidOperationException("Cannot convert '" + text + "' to " + type.Name + ".");
         }

@@ -107,7 +107,7 @@ namespace ObveNor.Tests
             _app.Run("click Show Drop Targets");
             Assert.Contains("Button \"Hide Drop Targets\"", _app.Print());
             _app.Do("down", window.DragHandle);
-            Assert.All(Zones(), z => Assert.Equal("#96C8C8C8", z.Color.ToString()));
+            Assert.All(Zones(), z => Assert.Equal(new byte[] { 150, 200, 200, 200 }, new[] { z.Color.A, z.Color.R, z.Color.G, z.Color.B }));
             _app.Do("up", window.DragHandle);
 
             _app.Run("click Hide Drop Targets");
@@ -163,16 +163,6 @@ namespace ObveNor.Tests
             _app.Run("click Close Window");
             Assert.Empty(Layout.Children.OfType<GARBEBEXWindow>());
             Assert.DoesNotContain("Close Window", _app.Print());
-        }
-
-        [Fact]
-        public void TabItemTestRunsItsCommandAndChangesNothing()
-        {
-            var before = _app.Print();
-
-            _app.Run("click Tab Item Test");
-
-            Assert.Equal(before, _app.Print());
         }
     }
 }

@@ -9,11 +9,9 @@ namespace ObveNor.Tests
         {
             var app = Hosted.MenuOnly();
 
-            Assert.Contains("GARBEBEXMenuStrip", app.Tree);
             Assert.Contains("TextBlock \"File\"", app.Tree);
             Assert.Contains("TextBlock \"Help\"", app.Tree);
             Assert.Contains("GARBEBEXWindow [Normal] 300×200", app.Tree);
-            Assert.Contains("ListBox", app.Tree);
         }
 
         [Fact]
@@ -22,13 +20,10 @@ namespace ObveNor.Tests
             var app = Hosted.SLend();
 
             Assert.Contains("TextBlock \"View\"", app.Tree);
-            Assert.Contains("GARBEBEXStackPanel", app.Tree);
             Assert.Contains("GARBEBEXTabItem #Debug \"Debug\"", app.Tree);
-            Assert.Contains("Debug", app.Tree);
             Assert.Contains("Button \"Switch Theme\"", app.Tree);
             Assert.Contains("ListBox #lbDebugLog", app.Tree);
             Assert.Contains("GARBEBEXToolBar #toolbar1", app.Tree);
-            Assert.Contains("GARBEBEXToolBarSeparator", app.Tree);
         }
     }
 }

@@ -222,10 +222,10 @@ namespace ObveNor.Tests
         {
             var grid = (Grid)VisualTreeHelper.GetChild(Root, 0);
             Assert.Equal(2, grid.ColumnDefinitions.Count);
-            Assert.Equal(1, Grid.GetColumn(Right));
+            Assert.Equal(1, Right.GetValue(Grid.ColumnProperty));
             Assert.Equal(4, Right.Margin.Left);
             var splitter = grid.Children.OfType<GridSplitter>().Single();
-            Assert.Equal(1, Grid.GetColumn(splitter));
+            Assert.Equal(1, splitter.GetValue(Grid.ColumnProperty));
             Assert.Equal(HorizontalAlignment.Left, splitter.HorizontalAlignment);
             Assert.Equal(2, ((Grid)VisualTreeHelper.GetChild(Right, 0)).Children.OfType<GridSplitter>().Count());
 
@@ -237,7 +237,7 @@ namespace ObveNor.Tests
             Assert.Equal(new[] { Root.Children[0], debugWindow }, Root.Children);
             Assert.Same(Root, debugWindow.ContainerContext);
             Assert.Contains(debugWindow, grid.Children);
-            Assert.Equal(1, Grid.GetColumn(debugWindow));
+            Assert.Equal(1, debugWindow.GetValue(Grid.ColumnProperty));
         }
 
         [Fact]
