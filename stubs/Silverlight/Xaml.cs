@@ -269,10 +269,8 @@ namespace System.Windows
                 var n = text.Split(',').Select(t => double.Parse(t, culture)).ToArray();
                 return n.Length == 1 ? new Thickness(n[0]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
-            if (type == typeof(GridLength))
-            {
-                return text == "Auto" ? GridLength.Auto : new GridLength(1, GridUnitType.Star);
-            }
+            if (type == typeof(GridLength) && text == "Auto") return GridLength.Auto;
+            if (type == typeof(GridLength) && text == "*") return new GridLength(1, GridUnitType.Star);
             throw new InvalidOperationException("Cannot convert '" + text + "' to " + type.Name + ".");
         }
     }
