@@ -58,6 +58,12 @@ namespace ObveNor.Tests
             Assert.Contains("TextBlock #tbTimer \"Tick: 1\"", _app.Print());
             _app.Run("wait 8.5");
             Assert.Contains("TextBlock #tbTimer \"Finished\"", _app.Print());
+
+            var viewModel = (System.ComponentModel.INotifyPropertyChanged)_app.Find<TextBlock>("tbTimer").DataContext;
+            var changes = 0;
+            viewModel.PropertyChanged += (s, e) => changes++;
+            _app.Run("wait 1.5");
+            Assert.Equal(0, changes);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace ObveNor.SLend.ViewModels
             set
             {
                 _mpvm = value;
-                OnPropertyChanging("MainViewModel");
+                OnPropertyChanging("MainVM");
             }
         }
 

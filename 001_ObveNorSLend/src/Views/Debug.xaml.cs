@@ -29,7 +29,7 @@ namespace ObveNor.SLend.Views
 
         /// <summary>
         /// The first tick comes after one second and the rest follow every second. o counts from 0,
-        /// so "Finished" replaces "Tick: 9" on the tenth tick.
+        /// so "Finished" replaces "Tick: 9" on the tenth tick, and the timer stops there.
         /// </summary>
         private void DoTimerTest()
         {
@@ -47,6 +47,7 @@ namespace ObveNor.SLend.Views
                                    if (o >= 9)
                                    {
                                        UIThread.Invoke(new Action(() => ((DebugViewModel) VM).TimerDebug = "Finished"));
+                                       test.Dispose();
                                    }
                                }, e => test.Dispose());
         }
