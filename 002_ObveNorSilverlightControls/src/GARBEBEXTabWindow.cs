@@ -54,8 +54,8 @@ namespace ObveNor.Silverlight.Controls
       if (item == null) throw new ArgumentNullException("item");
 
       // Skips the assignment when the content is already shown, so no change notification fires;
-      // this throws if item.Content is null.
-      if (!item.Content.Equals(this.CurrentContent))
+      // an item without content shows none.
+      if (!Equals(item.Content, this.CurrentContent))
       {
         this.CurrentContent = item.Content;
       }

@@ -385,11 +385,11 @@ namespace ObveNor.Silverlight.Controls
 			var pos = PolygonCenter;
 			Canvas.SetLeft( p, ( x - pos.X ) );
 			Canvas.SetTop( p, ( y - pos.Y ) );
-			// Steps of 45 degrees here, so turn 0..3 gives 0, 45, 90 or 135 degrees about the
-			// cell's middle.
+			// Quarter turns, as for the corners, so turn 0..3 gives 0, 90, 180 or 270 degrees about
+			// the cell's middle and the patch stays in its cell.
 			var rotation = new RotateTransform
 			{
-				Angle = turn * 45,
+				Angle = turn * 90,
 				CenterX = PolygonWidth / 2,
 				CenterY = PolygonHeight / 2,
 			};

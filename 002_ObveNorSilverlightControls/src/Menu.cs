@@ -109,9 +109,11 @@ namespace ObveNor.Silverlight.Controls {
       // The event fires before the menu's own command. Both come after the clicked item's command
       // has run.
       if (MenuItemSelected != null) MenuItemSelected(this, new MenuItemSelectedEventArgs(itemSelected));
-      if (Command != null && Command.CanExecute(CommandParameter)) {
-        // With no CommandParameter set, the selected item is passed, not this menu.
-        Command.Execute(CommandParameter ?? itemSelected);
+      // With no CommandParameter set, the selected item is what the command is asked about and
+      // passed, not this menu.
+      var parameter = CommandParameter ?? itemSelected;
+      if (Command != null && Command.CanExecute(parameter)) {
+        Command.Execute(parameter);
       }
     }
     /// <summary>

@@ -72,9 +72,10 @@ namespace ObveNor.Silverlight.Controls {
         //Respond to this item being selected so submenu's can close themselves, this also shuts down all other menu's that are already open.
         OnSelected();
         //Handle command if applicable
-        if (Command != null && Command.CanExecute(CommandParameter)) {
-          // With no CommandParameter set, the item itself is passed to the command.
-          Command.Execute(CommandParameter ?? this);
+        // With no CommandParameter set, the item itself is what the command is asked about and passed.
+        var parameter = CommandParameter ?? this;
+        if (Command != null && Command.CanExecute(parameter)) {
+          Command.Execute(parameter);
         }
         // A parent that is not a Menu gives null here, and the parent notification is skipped.
         var menu = ParentMenuElement as Menu;

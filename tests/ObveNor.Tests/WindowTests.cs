@@ -244,6 +244,10 @@ namespace ObveNor.Tests
         public void TabsCheckSwapAndDetachIntoAWindowThatFollowsThePointer()
         {
             var first = (GARBEBEXTabWindow)Root.Children[0];
+            var empty = new GARBEBEXTabItem { Title = "Empty" };
+            first.Children.Add(empty);
+            Assert.Null(first.CurrentContent);
+            first.RemoveChild(empty);
             _app.Run("click Tab Window 1");
             Assert.Contains("GARBEBEXTabItem \"Tab Window 1\" [Checked]", _app.Print());
             Assert.Contains("GARBEBEXTabItem \"Tab Window 2\" [UnChecked]", _app.Tree);
@@ -370,6 +374,11 @@ namespace ObveNor.Tests
             toolbar.Restore();
             _app.Run("tree");
             Assert.Contains(toolbar, manipulator.GetRegisteredWindows());
+
+            manipulator.Dispose();
+            Drag(Floating.DragHandle, 40, 40);
+            Drag(Floating.ResizerBottomRight, 400, 400);
+            Assert.Contains("GARBEBEXWindow [Normal] 200×120", _app.Print());
         }
     }
 }

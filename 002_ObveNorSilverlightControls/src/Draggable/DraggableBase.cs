@@ -310,10 +310,12 @@ namespace ObveNor.Silverlight.Controls.Draggable
         /// <summary>
         /// Performs application-defined tasks associated with freeing, releasing, or resetting unmanaged resources.
         /// </summary>
-        public void Dispose()
+        public virtual void Dispose()
         {
-            // Handle handlers stay attached after Clear; a later click would find no lookup entry
-            // for its element.
+            // Each handle's handler is detached before the lookup is cleared, so a later click on
+            // it starts nothing.
+            foreach (var handle in ClickTargetLookup.Keys)
+                handle.MouseLeftButtonDown -= DragMouseLeftButtonDown;
             ClickTargetLookup.Clear();
             _rxMouseMove.Dispose();
         }

@@ -177,6 +177,16 @@ namespace ObveNor.Silverlight.Controls.Windows
             }
         }
 
+        /// <summary>
+        /// Unregisters every window first, so its resizers' handlers are detached with its handle's.
+        /// </summary>
+        public override void Dispose()
+        {
+            foreach (var window in GetRegisteredWindows().ToList())
+                UnregisterWindow(window);
+            base.Dispose();
+        }
+
         protected void OnWindowDragStart(IWindow win)
         {
             OnWindowEvent(WindowDragStart, win);
