@@ -12,7 +12,7 @@ namespace ObveNor.Silverlight.Helpers
         /// <summary>
         /// Announces that a property has changed; the view models call it after each change.
         /// </summary>
-        protected void OnPropertyChanging(string propertyName)
+        protected void OnPropertyChanged(string propertyName)
         {
             var handler = PropertyChanged;
             if (handler != null)

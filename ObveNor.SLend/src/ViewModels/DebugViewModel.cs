@@ -30,7 +30,7 @@ namespace ObveNor.SLend.ViewModels
             set
             {
                 _mpvm = value;
-                OnPropertyChanging("MainVM");
+                OnPropertyChanged("MainVM");
             }
         }
 
@@ -51,7 +51,7 @@ namespace ObveNor.SLend.ViewModels
             set
             {
                 _timerDebug = value;
-                OnPropertyChanging("TimerDebug");
+                OnPropertyChanged("TimerDebug");
             }
         }
 
@@ -137,12 +137,12 @@ namespace ObveNor.SLend.ViewModels
             get { return _toggleDropZones; }
             set { _toggleDropZones = value;
                 ToggleButtonText = value ? "Hide Drop Targets" : "Show Drop Targets";
-                OnPropertyChanging("ToggleDropZones");
+                OnPropertyChanged("ToggleDropZones");
             }
         }
 
         private string _toggleButtonText = "Show Drop Targets";
-        public string ToggleButtonText { get { return _toggleButtonText;  } set {  _toggleButtonText = value; OnPropertyChanging("ToggleButtonText");} }
+        public string ToggleButtonText { get { return _toggleButtonText;  } set {  _toggleButtonText = value; OnPropertyChanged("ToggleButtonText");} }
 
         private ICommand _toggleButtonClick;
         public ICommand ToggleButtonClick { get { return _toggleButtonClick ?? ( _toggleButtonClick = new CommandBinding(DoToggleButtonClick)); } }

@@ -28,7 +28,7 @@ namespace ObveNor.SLend.ViewModels
             set
             {
                 _currentThemeUri = value;
-                OnPropertyChanging("CurrentTheme");
+                OnPropertyChanged("CurrentTheme");
             }
         }
 
@@ -82,6 +82,6 @@ namespace ObveNor.SLend.ViewModels
         /// collection instance.
         /// </summary>
         [Export("RootUICollection", typeof(ICollection<FrameworkElement>))]
-        public ObservableCollection<FrameworkElement> RootUIElements { get { return _uiElements; } set { _uiElements = value;  OnPropertyChanging("RootUIElements"); } }
+        public ObservableCollection<FrameworkElement> RootUIElements { get { return _uiElements; } set { _uiElements = value;  OnPropertyChanged("RootUIElements"); } }
     }
 }
