@@ -22,14 +22,14 @@ namespace ObveNor.SLend.ViewModels
     [PartCreationPolicy(CreationPolicy.Shared)]
     public class DebugViewModel : ViewModelBase
     {
-        private MainPageViewModel _mpvm;
+        private MainPageViewModel _mainVM;
         [Import("LorveRen.SLend.ViewModels.MainPageViewModel", typeof(MainPageViewModel))]
         public MainPageViewModel MainVM
         {
-            get { return _mpvm; }
+            get { return _mainVM; }
             set
             {
-                _mpvm = value;
+                _mainVM = value;
                 OnPropertyChanged("MainVM");
             }
         }
@@ -81,18 +81,16 @@ namespace ObveNor.SLend.ViewModels
         /// </summary>
         private void DoThemeSwitch()
         {
-            var mvm = MainVM;
-
             // Demo for loading themes
             if (ThemeToggle)
             {
-                mvm.ChangeTheme("ExpressionDark");
+                MainVM.ChangeTheme("ExpressionDark");
                 ThemeToggle = false;
 
             }
             else
             {
-                mvm.ChangeTheme("ExpressionLight");
+                MainVM.ChangeTheme("ExpressionLight");
                 ThemeToggle = true;
             }
 
@@ -104,23 +102,23 @@ namespace ObveNor.SLend.ViewModels
 
         public ICommand SwitchOrientationTest
         {
-            get { return _switchOrientationTest ?? (_switchOrientationTest = new CommandBinding(DoswitchOrientationTest)); }
+            get { return _switchOrientationTest ?? (_switchOrientationTest = new CommandBinding(DoSwitchOrientationTest)); }
         }
 
         /// <summary>
         /// Static because it works on the whole visual tree, not on this instance. It returns
         /// before the root visual exists.
         /// </summary>
-        private static void DoswitchOrientationTest()
+        private static void DoSwitchOrientationTest()
         {
             var root = Application.Current.RootVisual;
             if (root == null) return;
 
-            var lsp = root.FindAllElementsByType<GARBEBEXStackPanel>().ToEnumerable();
+            var stackPanels = root.FindAllElementsByType<GARBEBEXStackPanel>().ToEnumerable();
 
             // Each panel is flipped on its own, so panels that start in different orientations
             // stay different after the swap.
-            foreach (var panel in lsp)
+            foreach (var panel in stackPanels)
             {
                 panel.Orientation = panel.Orientation == GARBEBEXStackPanelOrientation.Horizontal
                                         ? GARBEBEXStackPanelOrientation.Vertical
@@ -153,9 +151,9 @@ namespace ObveNor.SLend.ViewModels
         private static void DoToggleButtonClick()
         {
             var vm = ContainerContext.Current.Container.GetExport<object>("DynamicDebug").Value as DebugViewModel;
-            var fsSample = ContainerContext.Current.Container.GetExport<MainPage>("MainPageView").Value;
+            var mainPage = ContainerContext.Current.Container.GetExport<MainPage>("MainPageView").Value;
 
-            var panel = fsSample.FindElement<GARBEBEXLayoutPanel>();
+            var panel = mainPage.FindElement<GARBEBEXLayoutPanel>();
             // Returns before toggling, so the flag and caption only change when there is a panel
             // to update.
             if (panel == null) return;

@@ -33,23 +33,23 @@ namespace ObveNor.SLend.Views
         /// </summary>
         private void DoTimerTest()
         {
-            IDisposable test = null;
+            IDisposable timer = null;
 
-            test = Observable.Timer(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1))
+            timer = Observable.Timer(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1))
                 .Subscribe(o =>
                                {
                                    // Timer callbacks run off the UI thread, so property changes
                                    // seen by bindings are marshalled through UIThread.
-                                   UIThread.Invoke(new Action(() =>
-                                                                  {
-                                                                      ((DebugViewModel) VM).TimerDebug = "Tick: " + o;
-                                                                  }));
+                                   UIThread.Invoke(() =>
+                                                       {
+                                                           ((DebugViewModel) VM).TimerDebug = "Tick: " + o;
+                                                       });
                                    if (o >= 9)
                                    {
-                                       UIThread.Invoke(new Action(() => ((DebugViewModel) VM).TimerDebug = "Finished"));
-                                       test.Dispose();
+                                       UIThread.Invoke(() => ((DebugViewModel) VM).TimerDebug = "Finished");
+                                       timer.Dispose();
                                    }
-                               }, e => test.Dispose());
+                               }, e => timer.Dispose());
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace ObveNor.SLend.Views
             }
 
             ((DebugViewModel)VM).View = this;
-            DataContext = (DebugViewModel)VM;
+            DataContext = VM;
 
             DoTimerTest();
         }
@@ -114,7 +114,7 @@ namespace ObveNor.SLend.Views
             if (layout == null) return;
             var grid = new Grid();
 
-            var e2 = new Ellipse { Fill = new SolidColorBrush(Colors.Orange) };
+            var ellipse = new Ellipse { Fill = new SolidColorBrush(Colors.Orange) };
 
             var tb = new TextBlock
             {
@@ -124,7 +124,7 @@ namespace ObveNor.SLend.Views
                 FontSize = 24
             };
 
-            grid.Children.Add(e2);
+            grid.Children.Add(ellipse);
             grid.Children.Add(tb);
 
             // Post-increment, so the text and the title share a number and the counter moves on
