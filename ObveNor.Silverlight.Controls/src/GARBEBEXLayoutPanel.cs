@@ -211,7 +211,7 @@ namespace ObveNor.Silverlight.Controls
         {
             // Controls that are not containers report zero children; a missing ContainerContext is
             // logged as "undefined".
-            Logger.AddEntry("", prefix + control.GetType().Name + " (Parent: " + (control.ContainerContext != null ? control.ContainerContext.GetType().Name : "undefined") + ") (Children: " + ((control is ContainerBase are) ? are.Children.Count : 0) + ")");
+            Logger.AddEntry("", prefix + control.GetType().Name + " (Parent: " + (control.ContainerContext != null ? control.ContainerContext.GetType().Name : "undefined") + ") (Children: " + ((control is ContainerBase withChildren) ? withChildren.Children.Count : 0) + ")");
 
             if (control is ContainerBase container && container.Children.Count > 0)
             {

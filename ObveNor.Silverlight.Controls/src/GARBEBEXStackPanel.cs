@@ -82,7 +82,7 @@ namespace ObveNor.Silverlight.Controls
 
             // The template grid is only known after OnLoaded, so the rebuild is deferred and runs
             // there.
-            if (stackPanel._dp == null)
+            if (stackPanel._grid == null)
                 stackPanel._updateAfterLoad = true;
             else
                 stackPanel.RebuildGridLayout();
@@ -130,10 +130,10 @@ namespace ObveNor.Silverlight.Controls
         {
             // Before the template is loaded there are no splitters yet. New splitters copy
             // ShowsPreview when they are built.
-            if (_dp == null)
+            if (_grid == null)
                 return;
 
-            IObservable<GridSplitter> allSplitters = _dp.FindAllElementsByType<GridSplitter>();
+            IObservable<GridSplitter> allSplitters = _grid.FindAllElementsByType<GridSplitter>();
 
             foreach (GridSplitter splitter in allSplitters.ToEnumerable())
             {
@@ -147,9 +147,9 @@ namespace ObveNor.Silverlight.Controls
         /// </summary>
         private void RebuildGridLayout()
         {
-            _dp.Children.Clear();
-            _dp.ColumnDefinitions.Clear();
-            _dp.RowDefinitions.Clear();
+            _grid.Children.Clear();
+            _grid.ColumnDefinitions.Clear();
+            _grid.RowDefinitions.Clear();
 
             if (IsHorizontal)
                 RebuildGridHorizontal();
@@ -167,13 +167,13 @@ namespace ObveNor.Silverlight.Controls
                 {
                     InitializeDockedProperties(i as ContainerBase);
 
-                    _dp.Children.Add(i);
+                    _grid.Children.Add(i);
 
                     // Checks the panel's total count, not this item's index. A lone child is added
                     // to the grid and nothing else.
                     if (Children.Count == 1) return;
 
-                    _dp.ColumnDefinitions.Add(GetColumnDefinition(i) != null
+                    _grid.ColumnDefinitions.Add(GetColumnDefinition(i) != null
                                                   ? GetColumnDefinition(i)
                                                   : new ColumnDefinition {Width = _defaultGridLength});
 
@@ -184,7 +184,7 @@ namespace ObveNor.Silverlight.Controls
                     // Worked example with 3 children: they land in columns 0, 1 and 2, and
                     // splitters are added to columns 1 and 2. Each splitter is left-aligned inside
                     // the 4 px left margin of its child, so it resizes the column to its left.
-                    Grid.SetColumn(i, _dp.ColumnDefinitions.Count - 1);
+                    Grid.SetColumn(i, _grid.ColumnDefinitions.Count - 1);
                     i.Margin = new Thickness(DefaultSplitterThickness, 0, 0, 0);
 
                     var splitter = new GridSplitter
@@ -196,8 +196,8 @@ namespace ObveNor.Silverlight.Controls
                             ShowsPreview = ShowsPreview
                         };
 
-                    Grid.SetColumn(splitter, _dp.ColumnDefinitions.Count - 1);
-                    _dp.Children.Add(splitter);
+                    Grid.SetColumn(splitter, _grid.ColumnDefinitions.Count - 1);
+                    _grid.Children.Add(splitter);
                 });
         }
 
@@ -209,17 +209,17 @@ namespace ObveNor.Silverlight.Controls
                 {
                     InitializeDockedProperties(i as ContainerBase);
 
-                    _dp.Children.Add(i);
+                    _grid.Children.Add(i);
 
                     if (Children.Count == 1) return;
 
-                    _dp.RowDefinitions.Add(GetRowDefinition(i) != null
+                    _grid.RowDefinitions.Add(GetRowDefinition(i) != null
                                                ? GetRowDefinition(i)
                                                : new RowDefinition {Height = _defaultGridLength});
 
                     if (Children.IndexOf(i) == 0) return;
 
-                    Grid.SetRow(i, _dp.RowDefinitions.Count - 1);
+                    Grid.SetRow(i, _grid.RowDefinitions.Count - 1);
                     i.Margin = new Thickness(0, DefaultSplitterThickness, 0, 0);
 
                     var splitter = new GridSplitter
@@ -231,8 +231,8 @@ namespace ObveNor.Silverlight.Controls
                             ShowsPreview = ShowsPreview
                         };
 
-                    Grid.SetRow(splitter, _dp.RowDefinitions.Count - 1);
-                    _dp.Children.Add(splitter);
+                    Grid.SetRow(splitter, _grid.RowDefinitions.Count - 1);
+                    _grid.Children.Add(splitter);
                 });
         }
 
@@ -439,9 +439,9 @@ namespace ObveNor.Silverlight.Controls
             base.OnLoaded();
 
             // The template must contain a Grid; all children and splitters are placed into it.
-            _dp = this.FindElement<Grid>();
+            _grid = this.FindElement<Grid>();
 
-            if (_dp == null)
+            if (_grid == null)
                 throw new GARBEBEXControlException("Unable to find Grid in template");
 
             LayoutContext.WindowManipulator.RegisterDragDropTarget(this);
@@ -473,10 +473,10 @@ namespace ObveNor.Silverlight.Controls
             // from it before being added to the newly found grid.
             if (_firstLoad)
             {
-                _dp.Children.Clear();
-                _dp.ColumnDefinitions.Clear();
-                _dp.RowDefinitions.Clear();
-                _dp = this.FindElement<Grid>();
+                _grid.Children.Clear();
+                _grid.ColumnDefinitions.Clear();
+                _grid.RowDefinitions.Clear();
+                _grid = this.FindElement<Grid>();
                 RebuildGridLayout();
             }
         }
@@ -607,7 +607,7 @@ namespace ObveNor.Silverlight.Controls
             {
                 if (Children.Count > 1)
                 {
-                    var splitter = _dp.Children.FirstOrDefault(o => o is GridSplitter) as GridSplitter;
+                    var splitter = _grid.Children.FirstOrDefault(o => o is GridSplitter) as GridSplitter;
                     if (splitter == null)
                         return base.GetDropZones(sourceData);
 
@@ -712,7 +712,7 @@ namespace ObveNor.Silverlight.Controls
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             // Before the template grid exists, the rebuild is deferred to OnLoaded.
-            if (_dp != null)
+            if (_grid != null)
                 RebuildGridLayout();
             else
                 _updateAfterLoad = true;
@@ -816,7 +816,7 @@ namespace ObveNor.Silverlight.Controls
 
         #region Privates
 
-        private Grid _dp;
+        private Grid _grid;
         private bool _updateAfterLoad;
         private bool _firstLoad;
 

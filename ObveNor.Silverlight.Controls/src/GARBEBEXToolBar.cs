@@ -46,37 +46,37 @@ namespace ObveNor.Silverlight.Controls {
 		/// </summary>
 		void UpdateToolbarDimensions() {
 			if (VisualState != WindowLayoutState.Floating) return;
-			var a = Children.Where(o => o is GARBEBEXToolBarSeparator);
-			var b = Children.Where(o => o is GARBEBEXToolBarItem);
+			var separators = Children.Where(o => o is GARBEBEXToolBarSeparator);
+			var items = Children.Where(o => o is GARBEBEXToolBarItem);
 			// Each separator adds 10, each item adds ToolbarItemSize, plus 10. With defaults, 3
 			// items and 1 separator give 10 + 165 + 10 = 185.
-			double modifThickness = a.Count() * 10 + b.Count() * ToolbarItemSize + (10);
+			double length = separators.Count() * 10 + items.Count() * ToolbarItemSize + 10;
 			// Horizontal orientation makes the toolbar one item wide (size + 5) and stacks the
 			// items by height; vertical does the reverse.
-			Width = (Orientation == Orientation.Horizontal) ? (ToolbarItemSize + 5) : modifThickness;
-			Height = (Orientation == Orientation.Horizontal) ? modifThickness : (ToolbarItemSize + 5);
+			Width = (Orientation == Orientation.Horizontal) ? (ToolbarItemSize + 5) : length;
+			Height = (Orientation == Orientation.Horizontal) ? length : (ToolbarItemSize + 5);
 		}
 
 		void UpdateToolbarOrientation() {
-			var a = Children.Where(o => o is GARBEBEXToolBarSeparator);
-			var b = Children.Where(o => o is GARBEBEXToolBarItem);
+			var separators = Children.Where(o => o is GARBEBEXToolBarSeparator);
+			var items = Children.Where(o => o is GARBEBEXToolBarItem);
 			// Separators are 1 pixel thick across the stacking direction and as long as one item.
 			if (Orientation == Orientation.Vertical) {
-				foreach (var cd in a) {
-					cd.Width = 1;
-					cd.Height = ToolbarItemSize;
-					cd.Margin = new Thickness(3, 3, 3, 3);
+				foreach (var separator in separators) {
+					separator.Width = 1;
+					separator.Height = ToolbarItemSize;
+					separator.Margin = new Thickness(3, 3, 3, 3);
 				}
 			} else {
-				foreach (var cd in a) {
-					cd.Width = ToolbarItemSize;
-					cd.Height = 1;
-					cd.Margin = new Thickness(3, 3, 3, 3);
+				foreach (var separator in separators) {
+					separator.Width = ToolbarItemSize;
+					separator.Height = 1;
+					separator.Margin = new Thickness(3, 3, 3, 3);
 				}
 			}
-			foreach (var cd in b) {
+			foreach (var item in items) {
 				// Items are always square.
-				cd.Width = cd.Height = ToolbarItemSize;
+				item.Width = item.Height = ToolbarItemSize;
 			}
 		}
 
@@ -140,12 +140,12 @@ namespace ObveNor.Silverlight.Controls {
 		/// </summary>
 		public override void OnApplyTemplate() {
 			if (_firstLoadOccurred) {
-				List<ControlBase> tc = Children.Select(o => o).ToList();
+				List<ControlBase> children = Children.ToList();
 				Children.Clear();
 				LayoutContext.WindowManipulator.UnregisterWindow(this);
 				UnRegisterDockEvents();
 				base.OnApplyTemplate();
-				foreach (var c in tc) {
+				foreach (var c in children) {
 					AddChild(c);
 				}
 				// The drag handle is cleared so InitializeControlReferences picks it up from the

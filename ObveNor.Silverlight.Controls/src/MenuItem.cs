@@ -160,11 +160,11 @@ namespace ObveNor.Silverlight.Controls {
       GARBEBEXMenuStripContext.MenuLayer.Children.Add(SubMenu);
       //Set the sub menu into position
       SilverlightHelpers.AbsoluteTransformPositionTo(SubMenu, new Point(position.X + width - 3, position.Y), Application.Current.RootVisual);
-      //Set my sub menu to our current sub menu so the hierarchy is persevered for closing. Port parent is always of type menu if we're trying to do this
-      var port = ParentMenuElement as Menu;
+      //Set my sub menu to our current sub menu so the hierarchy is persevered for closing. The parent is always of type menu if we're trying to do this
+      var parentMenu = ParentMenuElement as Menu;
       // Recording the open submenu lets a sibling's MouseEnter close it and lets CloseMenu cascade
-      // into it. A parent that is not a Menu makes port null, and this line then throws.
-      port.CurrentSubMenu = SubMenu;
+      // into it. A parent that is not a Menu makes parentMenu null, and this line then throws.
+      parentMenu.CurrentSubMenu = SubMenu;
     }
     /// <summary>
     /// Hides the sub menu.
@@ -176,10 +176,10 @@ namespace ObveNor.Silverlight.Controls {
         // repeated call does nothing.
         SubMenu.Remove();
         //Remove the current submenu since we're removing our submenu
-        var port = ParentMenuElement as Menu;
+        var parentMenu = ParentMenuElement as Menu;
         // This is cleared so sibling hovers and CloseMenu don't act on a submenu that is no longer
         // shown.
-        port.CurrentSubMenu = null;
+        parentMenu.CurrentSubMenu = null;
       }
     }
     /// <summary>

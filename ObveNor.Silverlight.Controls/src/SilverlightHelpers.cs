@@ -74,9 +74,9 @@ namespace ObveNor.Silverlight.Controls
                 var child = VisualTreeHelper.GetChild(startingElement, i);
                 if (child is T)
                     return child as T;
-                var tryerChild = FindElement<T>(child);
-                if (tryerChild != default(T))
-                    return tryerChild;
+                var found = FindElement<T>(child);
+                if (found != default(T))
+                    return found;
             }
             return default(T);
         }
@@ -90,9 +90,9 @@ namespace ObveNor.Silverlight.Controls
                 // Any T that matches a name must also be a FrameworkElement or the cast throws.
                 if (child is T && ((FrameworkElement) child).Name == name)
                     return child as T;
-                var tryerChild = FindElement<T>(child, name);
-                if (tryerChild != default(T))
-                    return tryerChild;
+                var found = FindElement<T>(child, name);
+                if (found != default(T))
+                    return found;
             }
             return default(T);
         }

@@ -118,9 +118,9 @@ namespace ObveNor.Silverlight.Controls.DragDrop
                                                {
                                                    // The highlight is grey with each color channel at
                                                    // 200 and alpha 150 of 255, about 59% opaque.
-                                                   const byte opacity = 200;
+                                                   const byte grey = 200;
                                                    dropZone.HotSpot.Background =
-                                                       new SolidColorBrush(Color.FromArgb(150, opacity, opacity, opacity));
+                                                       new SolidColorBrush(Color.FromArgb(150, grey, grey, grey));
                                                }
                                                dropZone.MouseLeftButtonUp +=
                                                    DropZoneMouseLeftButtonUp;

@@ -7,17 +7,17 @@ namespace ObveNor.Silverlight.Controls.Draggable
         : Exception
     {
         private readonly string _message;
-        private readonly IDraggable _win;
+        private readonly IDraggable _draggable;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DraggableException" /> class.
         /// </summary>
-        /// <param name="window">The window.</param>
+        /// <param name="draggable">The draggable.</param>
         /// <param name="message">The message.</param>
-        public DraggableException(IDraggable window, string message)
+        public DraggableException(IDraggable draggable, string message)
         {
             this._message = message;
-            this._win = window;
+            this._draggable = draggable;
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace ObveNor.Silverlight.Controls.Draggable
         /// </summary>
         public IDraggable Draggable
         {
-            get { return this._win; }
+            get { return this._draggable; }
         }
 
         /// <summary>
