@@ -46,7 +46,7 @@ namespace ObveNor.Silverlight.Controls
             // window.
             if (control.PreviousContainerContext.ContainerContext.Children.Count == 0)
             {
-                ((ControlBase)control.PreviousContainerContext.ContainerContext).Remove();
+                control.PreviousContainerContext.ContainerContext.Remove();
 
                 // If the removed window sat in a stack panel, the tab keeps that panel's slot so
                 // it can come back there; otherwise null makes Restore float it.
@@ -104,29 +104,27 @@ namespace ObveNor.Silverlight.Controls
             if (control.PreviousContainerContext == null ||(control.PreviousContainerContext.ContainerContext.ContainerContext==null))
             {
                 // Each new wrapper window gets a fresh GUID string as its WindowID.
-                var newConainerWindow = new GARBEBEXTabWindow()
+                var newContainerWindow = new GARBEBEXTabWindow()
                                             {
                                                 WindowID = Guid.NewGuid().ToString()
                                             };
                 // Stored size and slot are applied before the window is added to any layout.
-                newConainerWindow.AssignStoredWindowProperties(control).AddChild(control);
-                newConainerWindow.LayoutContext = control.LayoutContext;
-                ((WindowBase)newConainerWindow).Restore();
+                newContainerWindow.AssignStoredWindowProperties(control).AddChild(control);
+                newContainerWindow.LayoutContext = control.LayoutContext;
+                newContainerWindow.Restore();
             }
             else
             {
                 if (control.PreviousContainerContext.ContainerContext is GARBEBEXStackPanel)
                 {
-                    //holder
-                    var tempPreviousContainerContext = control.PreviousContainerContext;
-                    var newConainerWindow = new GARBEBEXTabWindow()
+                    var newContainerWindow = new GARBEBEXTabWindow()
                     {
                         WindowID = Guid.NewGuid().ToString()
                     };
-                    newConainerWindow.AssignStoredWindowProperties(control).AddChild(control);
-                    newConainerWindow.LayoutContext = control.LayoutContext;
-                    newConainerWindow.PreviousContainerContext = tempPreviousContainerContext;
-                    ((WindowBase)newConainerWindow).Restore();
+                    newContainerWindow.AssignStoredWindowProperties(control).AddChild(control);
+                    newContainerWindow.LayoutContext = control.LayoutContext;
+                    newContainerWindow.PreviousContainerContext = control.PreviousContainerContext;
+                    newContainerWindow.Restore();
                 }
                 else
                 {
@@ -173,8 +171,8 @@ namespace ObveNor.Silverlight.Controls
                 var position = targetWindow.GetPosition(control.LayoutContext.RootVisual);
                 control.StoreProperty(System.Windows.Controls.Canvas.LeftProperty, position.X, true);
                 control.StoreProperty(System.Windows.Controls.Canvas.TopProperty, position.Y, true);
-                control.StoreProperty(FrameworkElement.WidthProperty, ((FrameworkElement)targetWindow).Width, true);
-                control.StoreProperty(FrameworkElement.HeightProperty, ((FrameworkElement)targetWindow).Height, true);
+                control.StoreProperty(FrameworkElement.WidthProperty, targetWindow.Width, true);
+                control.StoreProperty(FrameworkElement.HeightProperty, targetWindow.Height, true);
             }
             return control;
         }

@@ -158,9 +158,9 @@ namespace ObveNor.Silverlight.Controls
     {
       var dropZones = new List<DropZoneBase>();
 
-      var pTargetVisual = TransformToVisual((UIElement)LayoutContext.RootVisual);
-      var pCompsPos = pTargetVisual.Transform(new Point(0, 0));
-      var targetBounds = new Rect(pCompsPos.X, pCompsPos.Y, ActualWidth, ActualHeight);
+      var transform = TransformToVisual(LayoutContext.RootVisual);
+      var position = transform.Transform(new Point(0, 0));
+      var targetBounds = new Rect(position.X, position.Y, ActualWidth, ActualHeight);
 
       // The header drop zone exists only while docked or floating and attaching is allowed.
       if ((this.VisualState == WindowLayoutState.Docked) || (this.VisualState == WindowLayoutState.Floating))

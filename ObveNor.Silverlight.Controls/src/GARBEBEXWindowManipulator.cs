@@ -29,18 +29,18 @@ namespace ObveNor.Silverlight.Controls
 
             CurrentTransformDelegate = TransformDrag;
 
-            var windowforthiscontrol = (IWindow)ClickTargetLookup[dragHandle];
-            windowforthiscontrol.OnDragStarted();
-            OnWindowDragStart(windowforthiscontrol);
+            var window = (IWindow)ClickTargetLookup[dragHandle];
+            window.OnDragStarted();
+            OnWindowDragStart(window);
 
-            ((FrameworkElement)RootPanel).Cursor = CurrentCursor;
+            RootPanel.Cursor = CurrentCursor;
             CurrentTransformDelegate = TransformDrag;
             CapturedElement = dragHandle;
             ClickPoint = SilverlightHelpers.GetPosition(dragHandle, RootPanel);
             // Clamps each coordinate at zero: a click at X 10 with offset -25 gives X 0, not -15.
             ClickPoint = new Point(ClickPoint.X + offset.X < 0 ? 0 : ClickPoint.X + offset.X, ClickPoint.Y + offset.Y < 0 ? 0 : ClickPoint.Y + offset.Y);
-            ((UIElement)RootPanel).MouseLeftButtonUp += RootPanelMouseLeftButtonUp;
-            ((UIElement)RootPanel).MouseLeave += RootPanelMouseLeave;
+            RootPanel.MouseLeftButtonUp += RootPanelMouseLeftButtonUp;
+            RootPanel.MouseLeave += RootPanelMouseLeave;
 
             // Drop targets appear only after 0.3 seconds of dragging and are built on the UI
             // thread, since the timer fires on a pool thread.

@@ -131,8 +131,7 @@ namespace ObveNor.Silverlight.Controls {
         Text = text
       };
       //Grab our actual width so we can see what the width of this text actually is as rendered, helps us calculate our menu strip width dynamically
-      var actualWidth = newTextBlock.ActualWidth;
-      return actualWidth;
+      return newTextBlock.ActualWidth;
     }
     /// <summary>
     /// The command to associate with this menu, will execute itself along with the item the user selects
@@ -160,9 +159,9 @@ namespace ObveNor.Silverlight.Controls {
       if (menu == null) return;
       // The property is registered as bool with a default of true, so this unboxing always sees a
       // bool.
-      var visibility = (bool)e.NewValue;
+      var showTitle = (bool)e.NewValue;
       //Either make our title visible or not, we show our title by default
-      menu.ChangeTitleVisibility(visibility ? Visibility.Visible : Visibility.Collapsed);
+      menu.ChangeTitleVisibility(showTitle ? Visibility.Visible : Visibility.Collapsed);
     }
     /// <summary>
     /// Identifies whether the title is visible.

@@ -19,8 +19,8 @@ namespace ObveNor.Silverlight.Controls
         {
             _highlightingBorder = new Border
             {
-                Background = new SolidColorBrush(Color.FromArgb(125, 200, 200, 200)),
-                BorderThickness = new Thickness(3),
+                Background = new SolidColorBrush(Color.FromArgb(TargetVisualTransparancy, 200, 200, 200)),
+                BorderThickness = new Thickness(DefaultBorderThickness),
                 BorderBrush = new SolidColorBrush(Color.FromArgb(255, 0, 255, 0)),
                 IsHitTestVisible = false,
                 Visibility = Visibility.Collapsed

@@ -32,7 +32,7 @@ namespace ObveNor.Silverlight.Controls.Windows
             DragStarted +=
                 (sender, args) => OnWindowEvent(WindowDragStart, args.Source as IWindow);
             DragCompleted +=
-                (sender2, args2) => OnWindowEvent(WindowDragComplete, args2.Source as IWindow);
+                (sender, args) => OnWindowEvent(WindowDragComplete, args.Source as IWindow);
         }
 
         /// <summary>
@@ -95,8 +95,8 @@ namespace ObveNor.Silverlight.Controls.Windows
         /// </summary>
         public bool RegisterWindow(IWindow window, double xOffset, double yOffset)
         {
-            var registerWindow = RegisterWindow(window);
-            if (!registerWindow) return registerWindow;
+            var registered = RegisterWindow(window);
+            if (!registered) return registered;
 
             // make sure the scroll offsets are positive 
             // to avoid negative transforms
@@ -121,7 +121,7 @@ namespace ObveNor.Silverlight.Controls.Windows
             tg.Children.Add(tsN);
             window.DragElement.RenderTransform = tg;
 
-            return registerWindow;
+            return registered;
         }
 
         /// <summary>
@@ -274,11 +274,11 @@ namespace ObveNor.Silverlight.Controls.Windows
 
         protected override void DragMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var se = sender as FrameworkElement;
-            if (se == null) return;
+            var element = sender as FrameworkElement;
+            if (element == null) return;
             // The indexer throws if the sender was never registered, unlike the ContainsKey checks
             // used on mouse up.
-            var win = ClickTargetLookup[se] as IWindow;
+            var win = ClickTargetLookup[element] as IWindow;
             if (win == null) return;
             if (!win.DragEnabled)
             {
@@ -465,7 +465,7 @@ namespace ObveNor.Silverlight.Controls.Windows
         /// </summary>
         public IEnumerable<IWindow> GetRegisteredWindows()
         {
-            return ClickTargetLookup.Values.Distinct().OfType<IWindow>().Select(o => o);
+            return ClickTargetLookup.Values.Distinct().OfType<IWindow>();
         }
 
         public IWindow LastDraggedWindow
