@@ -573,30 +573,30 @@ namespace ObveNor.Silverlight.Controls
             // 5 px (splitter width + 1) outward from the panel bounds.
             if ((IsRootPanel) && LayoutContext.AllowDocking)
             {
-                GeneralTransform gtform = TransformToVisual(LayoutContext.RootVisual);
-                Point p = gtform.Transform(new Point(0, 0));
+                GeneralTransform panelTransform = TransformToVisual(LayoutContext.RootVisual);
+                Point panelPosition = panelTransform.Transform(new Point(0, 0));
 
-                var bRect = new Rect(p.X, p.Y, ActualWidth, ActualHeight);
+                var panelBounds = new Rect(panelPosition.X, panelPosition.Y, ActualWidth, ActualHeight);
 
                 // One set of drop zones on the container, for each action to insert a container around the whole container
                 if (IsHorizontal)
                 {
-                    zones.Add(new EdgeDockingDropZone(InsertType.Top, this, bRect, new Thickness(0, -DefaultSplitterThickness - 1, 0, 0))
+                    zones.Add(new EdgeDockingDropZone(InsertType.Top, this, panelBounds, new Thickness(0, -DefaultSplitterThickness - 1, 0, 0))
                         {
                             DropZoneAction = "split"
                         });
-                    zones.Add(new EdgeDockingDropZone(InsertType.Bottom, this, bRect, new Thickness(0, 0, 0, -DefaultSplitterThickness - 1))
+                    zones.Add(new EdgeDockingDropZone(InsertType.Bottom, this, panelBounds, new Thickness(0, 0, 0, -DefaultSplitterThickness - 1))
                         {
                             DropZoneAction = "split"
                         });
                 }
                 else
                 {
-                    zones.Add(new EdgeDockingDropZone(InsertType.Left, this, bRect, new Thickness(-DefaultSplitterThickness - 1, 0, 0, 0))
+                    zones.Add(new EdgeDockingDropZone(InsertType.Left, this, panelBounds, new Thickness(-DefaultSplitterThickness - 1, 0, 0, 0))
                         {
                             DropZoneAction = "split"
                         });
-                    zones.Add(new EdgeDockingDropZone(InsertType.Right, this, bRect, new Thickness(0, 0, -DefaultSplitterThickness - 1, 0))
+                    zones.Add(new EdgeDockingDropZone(InsertType.Right, this, panelBounds, new Thickness(0, 0, -DefaultSplitterThickness - 1, 0))
                         {
                             DropZoneAction = "split"
                         });
@@ -626,18 +626,18 @@ namespace ObveNor.Silverlight.Controls
                     // first. The action text is the index at which Insert will place the window.
                     for (int i = 1; i < Children.Count; i++)
                     {
-                        GeneralTransform chTfrm = Children[i].TransformToVisual(LayoutContext.RootVisual);
-                        Point cP = chTfrm.Transform(new Point(0, 0));
+                        GeneralTransform childTransform = Children[i].TransformToVisual(LayoutContext.RootVisual);
+                        Point childPosition = childTransform.Transform(new Point(0, 0));
 
-                        var bRectC = new Rect(cP.X - halfSplitter - halfBit, cP.Y, bit, ActualHeight);
-                        var bRectR = new Rect(cP.X, cP.Y - halfSplitter - halfBit, ActualWidth, bit);
+                        var columnBounds = new Rect(childPosition.X - halfSplitter - halfBit, childPosition.Y, bit, ActualHeight);
+                        var rowBounds = new Rect(childPosition.X, childPosition.Y - halfSplitter - halfBit, ActualWidth, bit);
 
                         zones.Add(IsHorizontal
-                                      ? new InsertingDropZone(this, bRectC, true, DropZoneBase.NoOffsets)
+                                      ? new InsertingDropZone(this, columnBounds, true, DropZoneBase.NoOffsets)
                                       {
                                           DropZoneAction = i.ToString()
                                       }
-                                      : new InsertingDropZone(this, bRectR, false, DropZoneBase.NoOffsets)
+                                      : new InsertingDropZone(this, rowBounds, false, DropZoneBase.NoOffsets)
                                       {
                                           DropZoneAction = i.ToString()
                                       });
@@ -649,14 +649,14 @@ namespace ObveNor.Silverlight.Controls
 
                 if (firstChild != null && lastChild != null)
                 {
-                    GeneralTransform fcTrgm = firstChild.TransformToVisual(LayoutContext.RootVisual);
-                    Point fcPoint = fcTrgm.Transform(new Point(0, 0));
+                    GeneralTransform firstTransform = firstChild.TransformToVisual(LayoutContext.RootVisual);
+                    Point firstPosition = firstTransform.Transform(new Point(0, 0));
 
-                    var fcbRect = new Rect(fcPoint.X, fcPoint.Y, firstChild.ActualWidth, firstChild.ActualHeight);
+                    var firstBounds = new Rect(firstPosition.X, firstPosition.Y, firstChild.ActualWidth, firstChild.ActualHeight);
 
                     // The inset of 3 keeps the end zones inside the first and last children, on
                     // their outer edges.
-                    zones.Add(new EdgeDockingDropZone((IsHorizontal) ? InsertType.Left : InsertType.Top, this, fcbRect,
+                    zones.Add(new EdgeDockingDropZone((IsHorizontal) ? InsertType.Left : InsertType.Top, this, firstBounds,
                                                       IsHorizontal
                                                           ? new Thickness(3, 0, 0, 0)
                                                           : new Thickness(0, 3, 0, 0))
@@ -664,12 +664,12 @@ namespace ObveNor.Silverlight.Controls
                             DropZoneAction = "firstlast,0"
                         });
 
-                    GeneralTransform lcTrgm = lastChild.TransformToVisual(LayoutContext.RootVisual);
-                    Point lcPoint = lcTrgm.Transform(new Point(0, 0));
+                    GeneralTransform lastTransform = lastChild.TransformToVisual(LayoutContext.RootVisual);
+                    Point lastPosition = lastTransform.Transform(new Point(0, 0));
 
-                    var lcbRect = new Rect(lcPoint.X, lcPoint.Y, lastChild.ActualWidth, lastChild.ActualHeight);
+                    var lastBounds = new Rect(lastPosition.X, lastPosition.Y, lastChild.ActualWidth, lastChild.ActualHeight);
 
-                    zones.Add(new EdgeDockingDropZone((IsHorizontal) ? InsertType.Right : InsertType.Bottom, this, lcbRect,
+                    zones.Add(new EdgeDockingDropZone((IsHorizontal) ? InsertType.Right : InsertType.Bottom, this, lastBounds,
                                                       IsHorizontal
                                                           ? new Thickness(0, 0, 3, 0)
                                                           : new Thickness(0, 0, 0, 3))
@@ -681,21 +681,21 @@ namespace ObveNor.Silverlight.Controls
                 foreach (ControlBase child in Children)
                 {
                     // for each child we want to an edge dock at the top/bottom of the row
-                    GeneralTransform chTfrm = child.TransformToVisual(LayoutContext.RootVisual);
-                    Point cP = chTfrm.Transform(new Point(0, 0));
-                    var bR = new Rect(cP.X, cP.Y, child.ActualWidth, child.ActualHeight);
+                    GeneralTransform childTransform = child.TransformToVisual(LayoutContext.RootVisual);
+                    Point childPosition = childTransform.Transform(new Point(0, 0));
+                    var childBounds = new Rect(childPosition.X, childPosition.Y, child.ActualWidth, child.ActualHeight);
                     // Split-cell zones sit on the two sides across the stacking axis of each
                     // child. They are 5 px thick, just inside the child's bounds.
                     zones.Add(new EdgeDockingDropZone(
                                   IsHorizontal ? InsertType.Top : InsertType.Left,
-                                  this, bR,
+                                  this, childBounds,
                                   IsHorizontal ? new Thickness(0, DefaultSplitterThickness + 1, 0, 0) : new Thickness(DefaultSplitterThickness + 1, 0, 0, 0))
                         {
                             DropZoneAction = "splitcell",
                             Data = child
                         });
                     zones.Add(new EdgeDockingDropZone(
-                                  IsHorizontal ? InsertType.Bottom : InsertType.Right, this, bR,
+                                  IsHorizontal ? InsertType.Bottom : InsertType.Right, this, childBounds,
                                   IsHorizontal ? new Thickness(0, 0, 0, DefaultSplitterThickness + 1) : new Thickness(0, 0, DefaultSplitterThickness + 1, 0))
                         {
                             DropZoneAction = "splitcell",
@@ -725,35 +725,35 @@ namespace ObveNor.Silverlight.Controls
             var window = dropData as WindowBase;
             if (window == null) return;
 
-            EdgeDockingDropZone edzn;
+            EdgeDockingDropZone edgeZone;
             // The exact match on "split" is tested before the "splitcell" prefix test, so the two
             // actions stay distinct.
             if (dropZone is EdgeDockingDropZone  && ((EdgeDockingDropZone)dropZone).DropZoneAction == "split")
             {
-                edzn = dropZone as EdgeDockingDropZone;
-                Split(window, edzn);
+                edgeZone = dropZone as EdgeDockingDropZone;
+                Split(window, edgeZone);
             }
             else if (dropZone is InsertingDropZone)
             {
-                InsertingDropZone izn = dropZone as InsertingDropZone;
-                Insert(window, izn);
+                InsertingDropZone insertingZone = dropZone as InsertingDropZone;
+                Insert(window, insertingZone);
             }
             else if (dropZone is EdgeDockingDropZone && ((EdgeDockingDropZone)dropZone).DropZoneAction.StartsWith("splitcell"))
             {
-                edzn = dropZone as EdgeDockingDropZone;
-                SplitCell(window, edzn);
+                edgeZone = dropZone as EdgeDockingDropZone;
+                SplitCell(window, edgeZone);
             }
             else if (dropZone is EdgeDockingDropZone && ((EdgeDockingDropZone)dropZone).DropZoneAction.StartsWith("firstlast"))
             {
-                edzn = dropZone as EdgeDockingDropZone;
-                var strings = edzn.DropZoneAction.Split(',');
+                edgeZone = dropZone as EdgeDockingDropZone;
+                var strings = edgeZone.DropZoneAction.Split(',');
                 if (strings.Length == 2)
                 {
                     // The zone's action is overwritten in place with the index part, so Insert
                     // receives the bare index.
-                    edzn.DropZoneAction = strings[1];
-                    if (edzn.DropZoneAction == "0")
-                        Insert(window, edzn);
+                    edgeZone.DropZoneAction = strings[1];
+                    if (edgeZone.DropZoneAction == "0")
+                        Insert(window, edgeZone);
                     else
                         AddChild(window);
                 }
