@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ObveNor.Tests
 {
-    /// <summary>Issue 4: each menu job of MenuOnly, run from its start through the host's routine.</summary>
+    /// <summary>Each menu job of MenuOnly, run from its start through the host's routine.</summary>
     public class MenuOnlyTests
     {
         private const string New = "MenuItem 'New' was selected using a MenuItem level event handler.";
