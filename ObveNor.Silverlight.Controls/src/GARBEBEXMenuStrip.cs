@@ -151,7 +151,7 @@ namespace ObveNor.Silverlight.Controls {
 			// Every other child of the layout loses hit testing while a menu is open, so clicks
 			// outside reach only the cover.
 			ChangeLayoutHitTest(false);
-			m.Children.Add((_cover));
+			m.Children.Add(_cover);
 			_cover.Click += CoverClick;
 			MenuLayer.Children.Add(menuToShow);
 			menuToShow.AbsoluteTransformPositionTo(f, Application.Current.RootVisual);
